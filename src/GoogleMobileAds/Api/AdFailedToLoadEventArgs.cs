@@ -1,0 +1,10 @@
+using System;
+
+namespace GoogleMobileAds.Api {
+    /// <summary>
+    /// Carries the message for an ad that failed to load.
+    /// </summary>
+    public class AdFailedToLoadEventArgs : EventArgs {
+        public string Message { get; set; }
+    }
+}

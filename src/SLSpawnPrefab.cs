@@ -1,0 +1,30 @@
+using UnityEngine;
+
+public class SLSpawnPrefab : MonoBehaviour
+{
+
+    public GameObject prefab;
+
+    public string eventName;
+
+    /// <summary>
+    /// eventName must be set in the inspector before Awake, since the listener is registered once
+    /// here.
+    /// </summary>
+    void Awake()
+    {
+        USEventManager.StartListening(this.eventName, OnEvent);
+    }
+
+	/// <summary>
+	/// The event payload must be a Transform; any other object makes the cast throw.
+	/// </summary>
+	void OnEvent(object transform)
+	{
+		var par = Instantiate(this.prefab);
+		par.gameObject.SetActive(true);
+		par.transform.parent = (Transform)transform;
+		par.transform.localPosition = Vector3.zero;
+		par.GetComponent<ParticleSystem>().Play();
+	}
+}

@@ -1,0 +1,111 @@
+using UnityEngine;
+
+public class USCard : MonoBehaviour {
+    public USFace face;       // What suit of card
+    public USColor color;     // what color is this card
+    public USValue value;     // what value is this card
+    public bool faceDown = true;
+
+    private Animator anim;
+    private GameObject cardBack;
+    private GameObject faceSmall;
+    private GameObject symbol;
+
+    private Vector3 up = Vector3.zero;
+    private Vector3 down = new Vector3 (0, 180, 0);
+    
+    void Awake() {
+        USEventManager.StartListening(SLEvents.THEME_CHANGED, new UnityEngine.Events.UnityAction(OnThemeChanged ));
+        cardBack = this.transform.Find ("CardBack").gameObject;
+        faceSmall = this.transform.Find ("FaceSmall").gameObject;
+        symbol = this.transform.Find ("Value").gameObject;
+        anim = GetComponent<Animator> ();
+    }
+
+	// Use this for initialization
+	void Start () {
+        SetMaterial();
+	}
+
+    /// <summary>
+    /// Only a face-down card flips and fires CardFlip, so repeat calls make no extra sound.
+    /// </summary>
+    public void FlipUp () {
+		if (faceDown) {
+            faceDown = false;
+            anim.SetBool("flipUp", true);
+			USEventManager.TriggerEvent ("CardFlip");
+		}
+    }
+
+	public void FlipDown () {
+		faceDown = true;
+
+		// Setting an Animator parameter before it is initialized is skipped; faceDown still
+		// updates.
+		if (anim.isInitialized) {
+			anim.SetBool ("flipUp", false);
+		}
+	}
+
+    public void DropFoundation () {
+        anim.Play ("DropFoundation", -1, 0f);
+    }
+
+    public void Shake () {
+        anim.Play ("Shake", -1, 0f);
+    }
+
+    public void SetCardFace(USFace face, USValue value) {
+        this.face = face;
+        // Clubs and spades are black; every other suit is red.
+        if (face == USFace.Club || face == USFace.Spade){
+            color = USColor.Black;
+        } else {
+            color = USColor.Red;
+        }
+        this.value = value;
+
+        symbol.GetComponent<Renderer>().material.SetColor("_Color", color == USColor.Black ? Color.black : Color.red);
+
+        SetMaterial();
+    }
+
+    private void OnThemeChanged() {
+        SetMaterial();
+    }
+
+    /// <summary>
+    /// A special texture for the rank wins over the suit texture; a "Theme" object with USTheme
+    /// must exist.
+    /// </summary>
+    private void SetMaterial() {
+        var uiTheme = GameObject.Find("Theme").GetComponent<USTheme>();
+        Texture tex;
+
+        uiTheme.materialsSpecial.TryGetValue(this.value, out tex);
+        if (tex == null) {
+            uiTheme.materials.TryGetValue(this.face, out tex);
+        }
+        Material mat_a = this.GetComponent<Renderer>().material;
+        mat_a.SetTexture("_MainTex", tex);
+        mat_a.SetTexture("_EmissionMap", tex); // Slows app by like 25%!
+
+        Texture tex_a;
+        uiTheme.materialsValues.TryGetValue(this.value, out tex_a);
+        Material mat_b = symbol.GetComponent<Renderer>().material;
+        mat_b.SetTexture("_MainTex", tex_a);
+        mat_b.SetTexture("_EmissionMap", tex_a); // Slows app by like 25%!
+
+        Texture tex_b = uiTheme.cardBack;
+        Material mat_c = cardBack.GetComponent<Renderer>().material;
+        mat_c.SetTexture("_MainTex", tex_b);
+        mat_c.SetTexture("_EmissionMap", tex_b); // Slows app by like 25%!
+
+        Texture tex_c;
+        uiTheme.materialsFaces.TryGetValue(this.face, out tex_c);
+        Material mat_d = faceSmall.GetComponent<Renderer>().material;
+        mat_d.SetTexture("_MainTex", tex_c);
+        mat_d.SetTexture("_EmissionMap", tex_c); // Slows app by like 25%!
+    }
+}
