@@ -1,4 +1,3 @@
-using USEvents;
 using UnityEngine;
 using Firebase.Analytics;
 
@@ -32,7 +31,7 @@ public class SLAnalytics : MonoBehaviour {
 		foreach (string eventName in stringArray) {
 			// The per-iteration copy keeps each delegate bound to its own event name.
 			string name = eventName;
-			USEventManager.StartListening (name, delegate {
+			USEventManager.StartListening (name, delegate () {
 				LogEvent (name);
 			});
 		}	

@@ -1,5 +1,4 @@
 using System.Collections;
-using USEvents;
 using UnityEngine;
 
 public class SLBackgroundMusic : MonoBehaviour {

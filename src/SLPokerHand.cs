@@ -302,7 +302,7 @@ public class SLPokerHand : SLMultiPlayerGame
 
     protected override void Awake()
     {
-        gameMode = SLMultiPlayerGame.GameMode.POKER_HAND;
+        gameMode = GameMode.POKER_HAND;
 
         // Only one instance survives scene loads. A duplicate is destroyed before it sets up
         // containers or cards.
