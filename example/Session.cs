@@ -72,7 +72,10 @@ namespace Example {
 			if (card != null) return TapCard(card) ? "tapped " + Name(card) : Name(card) + " cannot be touched now";
 			USDynamicContainer pile = FindPile(arg);
 			if (pile == null) return "no card or pile named " + arg;
-			if (pile.HasCards()) return TapCard(pile.GetTopCard()) ? "tapped " + Name(pile.GetTopCard()) : pile.name + " cannot be touched now";
+			if (pile.HasCards()) {
+				USAnimatableCard top = pile.GetTopCard();
+				return TapCard(top) ? "tapped " + Name(top) + " on " + pile.name : pile.name + " cannot be touched now";
+			}
 			GameObject place = pile.transform.Find("Place Holder").gameObject;
 			if (!place.activeInHierarchy || !place.GetComponent<BoxCollider>().enabled) return pile.name + " cannot be touched now";
 			place.SendMessage("OnMouseDown");
