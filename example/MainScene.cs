@@ -216,8 +216,8 @@ namespace Example {
 			I18n(loader.uiLoader, "Loading", "loader.text");
 			GameObject login = Go("Login Panel", canvas);
 			login.Add<SLLogin>(l => {
-				l.uiPlayLogin = Btn(login, "Play Login", "button.playlogin", () => events.TriggerEventFromGUI(SLEvents.LOGGING_IN)).gameObject;
-				l.uiGuestLogin = Btn(login, "Guest Login", "button.guestlogin", () => events.TriggerEventFromGUI(SLEvents.LOGGED_IN)).gameObject;
+				l.uiPlayLogin = Btn(login, "Play Login", "button.playlogin", () => events.TriggerEventFromGUI(SLEvents.LOGGED_IN)).gameObject;
+				l.uiGuestLogin = Btn(login, "Guest Login", "button.guestlogin", () => SLWindowManager.instance.HideWindow(login)).gameObject;
 			});
 
 			// Shown and hidden by data values and events.

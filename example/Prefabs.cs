@@ -97,7 +97,8 @@ namespace Example {
 			});
 		}
 
-		// The pile: card holder, placeholder, drop zone with its pulser, suit image and particles.
+		// The pile, sized to the layout's card: card holder, placeholder, drop zone with its pulser,
+		// suit image and particles.
 		USDynamicContainer PilePrefab() {
 			GameObject go = Go("Dynamic Container", prefabRoot);
 			go.Add<AudioSource>(a => a.clip = Clip("Foundation"));
@@ -112,6 +113,7 @@ namespace Example {
 			GameObject pulser = Go("DropZonePulser", drop);
 			Rend(pulser, "Drop Zone Pulse");
 			pulser.Add<Animator>();
+			go.Add<USScaledCard>(c => c.multiplier = 1);
 			GameObject suit = Go("Suit Image", go);
 			Rend(suit, "Suit");
 			return go.Add<USDynamicContainer>(c => {

@@ -86,7 +86,7 @@ namespace Example {
 			if (!Touchable(card.gameObject)) return false;
 			card.gameObject.SendMessage("OnMouseDown");
 			EngineHost.Run(0.05f);
-			card.gameObject.SendMessage("OnMouseUp");
+			if (card.gameObject.activeInHierarchy) card.gameObject.SendMessage("OnMouseUp");
 			return true;
 		}
 
@@ -132,7 +132,11 @@ namespace Example {
 		// A button by name, by path ending ("Settings Window/Close") or by its label; a toggle flips.
 		string Click(string arg) {
 			foreach (Button b in Live<Button>())
-				if (Matches(b.gameObject, arg)) { b.onClick.Invoke(); return "clicked " + b.name; }
+				if (Matches(b.gameObject, arg)) {
+					string said = "clicked " + Named(b);
+					b.onClick.Invoke();
+					return said;
+				}
 			foreach (Toggle t in Live<Toggle>())
 				if (Matches(t.gameObject, arg)) { t.isOn = !t.isOn; return t.name + (t.isOn ? " on" : " off"); }
 			return "no button or toggle named " + arg;
@@ -146,6 +150,12 @@ namespace Example {
 
 		static string Path(GameObject go) {
 			return go.transform.parent == null ? go.name : Path(go.transform.parent.gameObject) + "/" + go.name;
+		}
+
+		// "Restart (New game)": the button's name and, when it differs, its label.
+		static string Named(Button b) {
+			string caption = Caption(b.gameObject);
+			return b.name + (!string.IsNullOrEmpty(caption) && caption != b.name ? " (" + caption + ")" : "");
 		}
 
 		static string Caption(GameObject go) {
@@ -196,6 +206,7 @@ namespace Example {
 				s.Append(pile.name).Append(pile.particlesHint.gameObject.activeSelf ? "*" : "").Append(':');
 				for (int i = pile.NumCards(); i >= 1; i--) {
 					USAnimatableCard c = pile.GetCardFromTop(i);
+					if (!c.gameObject.activeInHierarchy) continue;
 					s.Append(' ').Append(c.card.faceDown ? "[" + Name(c) + "]" : Name(c) + (c.highlighted ? "*" : ""));
 				}
 				s.AppendLine();
@@ -204,7 +215,7 @@ namespace Example {
 			foreach (Text t in Live<Text>())
 				if (!string.IsNullOrEmpty(t.text) && t.GetComponentInParent<Button>() == null && t.GetComponentInParent<Toggle>() == null)
 					s.AppendLine(t.name + ": " + t.text.Replace("\n", " / "));
-			s.AppendLine("buttons: " + string.Join(", ", Live<Button>().Select(b => b.name + (Caption(b.gameObject) is string c && c != b.name ? " (" + c + ")" : ""))));
+			s.AppendLine("buttons: " + string.Join(", ", Live<Button>().Select(Named)));
 			s.Append("toggles: " + string.Join(", ", Live<Toggle>().Select(t => t.name + (t.isOn ? " on" : " off"))));
 			return s.ToString();
 		}

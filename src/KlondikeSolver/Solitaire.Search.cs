@@ -5,8 +5,10 @@ namespace KlondikeSolver {
 	/// <summary>
 	/// Best-first search over positions. A step is one move of a card or run, a move of a talon card
 	/// together with the draws (and recycle) that bring it to the waste's top, or a foundation card
-	/// back down. After each step the cards that can never be needed again go to the foundations by
-	/// themselves. Positions are closed by a hash that ignores the order of the tableau piles.
+	/// back down; moves that cannot help are left out. After each step the cards that can never be
+	/// needed again go to the foundations by themselves. The open position first closed is the one
+	/// with the least 16 * Score + actions so far, the newest among equals. Positions are told apart
+	/// by a hash that ignores the order of the tableau piles.
 	/// </summary>
 	public partial class Solitaire {
 		/// <summary>
@@ -17,6 +19,7 @@ namespace KlondikeSolver {
 			public int Order;
 			public int Parent;
 			public int Step;
+			public int Cost;
 		}
 
 		List<Action> solution = new List<Action>();
@@ -54,7 +57,7 @@ namespace KlondikeSolver {
 			if (Won(root)) {
 				return Finish(parents, closedSteps, -1, -1);
 			}
-			Push(new Open { Priority = Score(root), Parent = -1, Step = -1 });
+			Push(new Open { Priority = 16 * Score(root), Parent = -1, Step = -1 });
 			while (heap.Count > 0) {
 				if (closed.Count >= maxClosedCount) {
 					Finish(parents, closedSteps, best, -1);
@@ -69,21 +72,21 @@ namespace KlondikeSolver {
 				closed.Add(st);
 				parents.Add(open.Parent);
 				closedSteps.Add(open.Step);
-				if (open.Priority < bestScore) {
-					bestScore = open.Priority;
+				if (open.Priority - open.Cost < bestScore) {
+					bestScore = open.Priority - open.Cost;
 					best = node;
 				}
 				Steps(st);
 				foreach (int step in steps) {
 					Buffer.BlockCopy(st, 0, child, 0, LENGTH);
-					ApplyStep(child, step, null);
+					int cost = open.Cost + ApplyStep(child, step, null);
 					if (!seen.Add(Hash(child))) {
 						continue;
 					}
 					if (Won(child)) {
 						return Finish(parents, closedSteps, node, step);
 					}
-					Push(new Open { Priority = Score(child), Order = ++order, Parent = node, Step = step });
+					Push(new Open { Priority = 16 * Score(child) + cost, Order = ++order, Parent = node, Step = step, Cost = cost });
 				}
 			}
 			return SolveResult.Impossible;
@@ -142,8 +145,8 @@ namespace KlondikeSolver {
 			steps.Clear();
 			for (int i = 0; i < st[TALON_SIZE]; i++) {
 				int before, draws;
-				// In draw 1 every talon card stays within reach, so one goes to the tableau only to hold
-				// a card that is face up now.
+				// In draw 1 every talon card stays within reach, so one moves only to its foundation or
+				// to hold a card that is face up now.
 				if (Route(st, i, out before, out draws) && (drawCount > 1 || Wanted(st, st[TALON + i]))) {
 					AddSteps(st, st[TALON + i], Piles.WASTE, 1, false, i << 16);
 				}
@@ -204,10 +207,10 @@ namespace KlondikeSolver {
 
 		/// <summary>
 		/// Plays a step and the foundation moves that follow by themselves, adding their actions to
-		/// emit (when not null).
+		/// emit (when not null); returns the number of draws, recycles and moves of the step.
 		/// </summary>
-		void ApplyStep(byte[] st, int step, List<Action> emit) {
-			int from = step & 15, to = step >> 4 & 15, count = step >> 8 & 255, draws = 0;
+		int ApplyStep(byte[] st, int step, List<Action> emit) {
+			int from = step & 15, to = step >> 4 & 15, count = step >> 8 & 255, draws = 0, cost = 1;
 			if (from == Piles.WASTE) {
 				int i = step >> 16, before;
 				Route(st, i, out before, out draws);
@@ -218,12 +221,14 @@ namespace KlondikeSolver {
 					emit.Add(new Action(Action.Type.NEW, 1, Piles.WASTE, Piles.STOCK));
 				}
 				st[WASTE_SIZE] = (byte) (i + 1);
+				cost += draws + (before >= 0 ? before + 1 : 0);
 			}
 			Play(st, from, to, count);
 			if (emit != null) {
 				emit.Add(draws > 0 ? new Action(Action.Type.DRAW, draws, from, to) : new Action(Action.Type.MOVE, count, from, to));
 			}
 			AutoPlay(st, emit);
+			return cost;
 		}
 
 		/// <summary>

@@ -13,6 +13,8 @@ namespace UnityEngine.Events {
 		public void RemoveAllListeners() { calls.Clear(); }
 		protected void Add(Delegate call) { calls.Add(call); }
 		protected void Remove(Delegate call) { calls.RemoveAll(c => c.Equals(call)); }
+		// Like the engine, a call whose target object was destroyed is skipped.
+		protected static bool Live(Delegate call) { return !(call.Target is Object o) || o; }
 
 		// Instantiate's copy: listeners on objects inside the copied tree move to the copies.
 		internal UnityEventBase Remapped(IDictionary<Object, Object> map) {
@@ -28,13 +30,13 @@ namespace UnityEngine.Events {
 	public class UnityEvent : UnityEventBase {
 		public void AddListener(UnityAction call) { Add(call); }
 		public void RemoveListener(UnityAction call) { Remove(call); }
-		public void Invoke() { foreach (UnityAction a in calls.ToArray()) a(); }
+		public void Invoke() { foreach (UnityAction a in calls.ToArray()) if (Live(a)) a(); }
 	}
 
 	[Serializable]
 	public class UnityEvent<T0> : UnityEventBase {
 		public void AddListener(UnityAction<T0> call) { Add(call); }
 		public void RemoveListener(UnityAction<T0> call) { Remove(call); }
-		public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in calls.ToArray()) a(arg0); }
+		public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in calls.ToArray()) if (Live(a)) a(arg0); }
 	}
 }
