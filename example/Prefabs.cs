@@ -17,6 +17,7 @@ namespace Example {
 			manager.klondike = Game<SLStandardGame>("Klondike", 52, (g, root, rotator, diagram) => {
 				g.sceneRoot = root; g.dynamicContainerPrefab = pilePrefab; g.animatableCardPrefab = cardPrefab;
 				g.rotator = rotator; g.diagramText = diagram; g.padding = 0; g.autoHintWaitTime = 3; g.solverThreadHintMaxClosed = 250;
+				Btn(g.gameObject, "Solve", null, g.Solve); // the auto-solve, the game's own button
 			});
 			manager.freecell = Game<SLFreecell>("FreeCell", 52, (g, root, rotator, diagram) => {
 				g.sceneRoot = root; g.dynamicContainerPrefab = pilePrefab; g.animatableCardPrefab = cardPrefab;

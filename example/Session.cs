@@ -114,12 +114,15 @@ namespace Example {
 				card.gameObject.SendMessage("OnMouseDown");
 				EngineHost.Run(0.2f);
 				Input.mousePosition = Camera.main.WorldToScreenPoint(pile.transform.position);
+				Vector3 before = card.transform.position;
 				card.gameObject.SendMessage("OnMouseDrag");
+				// Only a card that followed the mouse reaches the drop zone.
+				bool moved = card.transform.position != before;
 				EngineHost.Frame();
 				Collider zone = pile.transform.Find("Drop Zone").GetComponent<Collider>();
-				if (zone.enabled) card.gameObject.SendMessage("OnTriggerEnter", zone);
+				if (zone.enabled && moved) card.gameObject.SendMessage("OnTriggerEnter", zone);
 				card.gameObject.SendMessage("OnMouseUp");
-				return "dragged " + Name(card) + " to " + pile.name;
+				return moved ? "dragged " + Name(card) + " to " + pile.name : Name(card) + " did not follow the mouse";
 			}
 			return "usage: drag <card> <pile>";
 		}

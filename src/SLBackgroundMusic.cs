@@ -40,6 +40,8 @@ public class SLBackgroundMusic : MonoBehaviour {
 	}
 
 	public void SetBackgroundMusic (AudioClip music) {
+		// A fade still running would work against the new one; the new fade starts from the current volume.
+		StopAllCoroutines ();
 		StartCoroutine (FadeOutIn (music));
 	}
 

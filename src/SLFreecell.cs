@@ -689,7 +689,7 @@ public class SLFreecell : SLGame{
         USDynamicContainer origin = card.dc;
 
         USEventManager.TriggerEvent("CardPlace");
-        foundation.PushCard(card, false, isAuto, false, true);
+        foundation.PushCard(card, false, isAuto, isAuto, true);
         card.card.DropFoundation();
     }
 

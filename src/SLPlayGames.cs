@@ -86,8 +86,13 @@ public class SLPlayGames : MonoBehaviour {
         // ShowAchievements rely on.
         PlayGamesPlatform.Activate();
 
+        USEventManager.TriggerEvent(SLEvents.LOGGING_IN);
         PlayGamesPlatform.Instance.Authenticate((bool success) => {
             Debug.Log("Play Games login success=" + success);
+            if (success) {
+                USData.instance.SetValue("userId", PlayGamesPlatform.Instance.localUser.id);
+            }
+            USEventManager.TriggerEvent(success ? SLEvents.LOGGED_IN : SLEvents.LOGIN_FAILED);
         });
     }
 

@@ -726,7 +726,6 @@ public class SLPokerHand : SLMultiPlayerGame
             pickedOpponent = true;
 
 
-            NegotiateShuffle();
 
             int idx = 0;
             foreach (Participant participant in GetParticipantsRealtime())
@@ -765,6 +764,7 @@ public class SLPokerHand : SLMultiPlayerGame
             seats.Add(new Seat(new Player(null, "Computer", playerIdxs[1], PlayerType.COMPUTER, avatars[1]), tableaus[1], cols - 1));
             seats.Add(new Seat(new Player(Get2pOpponent().ParticipantId, Get2pOpponent().DisplayName, playerIdxs[2], PlayerType.PERSON, avatars[2]), tableaus[2], cols - 1));
             seats.Add(new Seat(new Player(null, "Computer", playerIdxs[3], PlayerType.COMPUTER, avatars[3]), tableaus[3], cols - 1));
+            NegotiateShuffle();
         }
         else
         {

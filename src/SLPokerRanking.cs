@@ -606,7 +606,7 @@ public class PokerHandRankStraight : PokerHandRank
                 return false;
             }
             var m = cards[i];
-            var cvalue = (int)m.Rank;
+            var cvalue = m.Rank == USValue.Ace ? 14 : (int)m.Rank;
             if (second != cvalue)
             {
                 return false;

@@ -421,8 +421,9 @@ public class SLStandardGame : SLGame {
 
         // Hints are a precomputed solution path. If the move just made is the next expected step,
         // that step is dropped and the path is kept. Any other move discards the path so that a
-        // new search starts from the current position.
-        if (hints != null) {
+        // new search starts from the current position. The second and third cards of a three-card
+        // draw (IsAuto) belong to the tap whose first card took the DRAW step.
+        if (hints != null && !(cardMove.IsAuto && cardMove.From.klondikeSolverId == KlondikeSolver.Piles.STOCK)) {
 
             if (hints.Count == 0) {
                 hints = null;
@@ -1291,6 +1292,8 @@ public class SLStandardGame : SLGame {
 	private IEnumerator AutoPushToFoundationsCR () {
 
 		Debug.Log ("Auto pushing to foundations");
+		// Started from inside the waste card's PushCard: the first push waits until that move is done.
+		yield return null;
 		bool hasCardsLeft = false;
 
 		// Each pass moves at most one card per tableau pile, and the loop repeats while any pile
@@ -1577,6 +1580,10 @@ public class SLStandardGame : SLGame {
             }
 
             yield return new WaitForSeconds(USSettings.instance.LerpSpeed);
+            // A three-card draw lands its last card after twice DrawSpeed, which can outlast LerpSpeed.
+            while (drawingCards) {
+                yield return null;
+            }
         }
 
         solverCr = null;

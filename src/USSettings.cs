@@ -223,6 +223,8 @@ public class USSettings : MonoBehaviour {
         } else if (gameModePref == USConstants.SPIDER) {
 			icon = spiderIcon;
             gameOver = "Spider";
+        } else if (gameModePref == USConstants.POKER_HAND) {
+            gameOver = "Poker Hand";
         }
         USData.instance.SetValue("gameModePref", gameOver, true);
         
