@@ -615,16 +615,11 @@ public class PokerHandRankStraight : PokerHandRank
             count++;
 
         }
-        this.match = new List<USAnimatableCard>(cards);
+        this.match = cards.GetRange(Math.Max(0, cards.Count - 5), Math.Min(5, cards.Count));
         this.remainder = new List<USAnimatableCard>();
 
-        // With more than five cards, the leading cards before the run are dropped; with fewer than
-        // five, no straight is reported.
-        if (match.Count > 5)//エースで１をやった場合を考える
-        {
-            match.RemoveRange(0, start - 1);
-        }
-        else if (match.Count < 5)
+        // The run is the top five cards; with fewer than five, no straight is reported.
+        if (match.Count < 5)
         {
             return false;
         }
@@ -685,7 +680,7 @@ public class PokerHandRankFlush : PokerHandRank
         }
 
         remainder = new List<USAnimatableCard>();
-        this.match = new List<USAnimatableCard>(cards);
+        this.match = cards.GetRange(0, Math.Min(5, cards.Count));
         return true;
     }
 

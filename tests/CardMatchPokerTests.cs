@@ -35,10 +35,12 @@ public class CardMatchPokerTests : IDisposable {
 	[Fact]
 	public void CardMatchDealsTheGridByDifficultyMatchesFlipsBackAndWins() {
 		Session session = Start("Card Match");
-		foreach (var size in new[] { Tuple.Create("Intermediate", 6, 4), Tuple.Create("Easy", 4, 4) }) {
-			session.Run("click Settings");
-			session.Run("click " + size.Item1);
-			EngineHost.Run(1);
+		foreach (var size in new[] { Tuple.Create("Hard", 6, 6), Tuple.Create("Intermediate", 6, 4), Tuple.Create("Easy", 4, 4) }) {
+			if (size.Item1 != "Hard") {
+				session.Run("click Settings");
+				session.Run("click " + size.Item1);
+				EngineHost.Run(1);
+			}
 			var dealt = Live<USDynamicContainer>().Where(p => p.HasCards()).ToList();
 			Assert.Equal(size.Item2 * size.Item3, dealt.Count);
 			Assert.Equal(size.Item2, dealt.Select(p => p.transform.position.x).Distinct().Count());
@@ -54,7 +56,7 @@ public class CardMatchPokerTests : IDisposable {
 		session.Run("tap " + pairs[1][0]);
 		var shown = Piles(session.Run("show"));
 		Assert.False(shown[pairs[0][0]][0].StartsWith("[") || shown[pairs[1][0]][0].StartsWith("["));
-		session.Run("wait 1");
+		EngineHost.Run(1);
 		shown = Piles(session.Run("show"));
 		Assert.True(shown[pairs[0][0]][0].StartsWith("[") && shown[pairs[1][0]][0].StartsWith("["));
 
@@ -94,7 +96,6 @@ public class CardMatchPokerTests : IDisposable {
 		Session session = Start("Poker Hand");
 		EngineHost.Run(6);
 		string view = session.Run("show");
-		File.AppendAllText("/tmp/cm-dbg.txt", view + "\n" + session.Run("log"));
 		AssertDealt(view);
 		Assert.Contains("Game Name: Game: Poker Hand", view);
 
@@ -108,14 +109,17 @@ public class CardMatchPokerTests : IDisposable {
 		session.Run("tap Pile 0:0");
 		Assert.Contains(discard + "*", session.Run("show"));
 		session.Run("click Accept");
-		Assert.EndsWith(" " + discard, Line(session.Run("show"), "Waste:"));
+		string waste = Line(session.Run("show"), "Waste");
+		Assert.EndsWith(" " + discard, waste);
 
 		// The computers draw and discard in turn, then it is ours again; staying shows every hand.
 		EngineHost.Run(8);
-		AssertDealt(session.Run("show"));
+		view = session.Run("show");
+		AssertDealt(view);
+		Assert.Equal(waste.Split(' ').Length + 3, Line(view, "Waste").Split(' ').Length);
 		string mine = HandName(0);
 		session.Run("click Stay");
-		EngineHost.Run(30);
+		EngineHost.Run(40);
 		view = session.Run("show");
 		Assert.Equal("Instructions: Pick opponent", Line(view, "Instructions:"));
 		Assert.Equal("Your Hand: " + mine, Line(view, "Your Hand:"));
@@ -138,12 +142,11 @@ public class CardMatchPokerTests : IDisposable {
 		Session session = Start("Poker Hand");
 		EngineHost.Run(6);
 		session.Run("click Stay");
-		EngineHost.Run(30);
+		EngineHost.Run(40);
 
 		// Online: the wait screen shows the room's setup, then the match starts.
 		SLPokerHand game = UnityEngine.Object.FindObjectOfType<SLPokerHand>();
 		var seen = new List<string>();
-		File.WriteAllText("/tmp/cm-dbg.txt", session.Run("show") + "\n" + session.Run("log"));
 		Live<UnityEngine.UI.Button>().Single(b => b.name == "Online").onClick.Invoke();
 		for (int f = 0; f < 4; f++) {
 			EngineHost.Frame();
@@ -157,7 +160,6 @@ public class CardMatchPokerTests : IDisposable {
 		Assert.Equal(52, order.Distinct().Count());
 		EngineHost.Run(6);
 		string view = session.Run("show");
-		File.AppendAllText("/tmp/cm-dbg.txt", view + "\n" + session.Run("log"));
 		AssertDealt(view);
 		Assert.Equal(CardName(order[51]), Seat(view, 0)[0]);
 		Assert.Contains("Name: Opponent", view);
@@ -188,19 +190,6 @@ public class CardMatchPokerTests : IDisposable {
 		Assert.Equal(2, session.Run("log").Split('\n').Count(l => l.StartsWith("[Warning] Ignoring realtime message")));
 	}
 
-	[Fact]
-	public void TmpLoop() {
-		for (int r = 0; r < 15; r++) {
-			Session session = Start("Poker Hand");
-			EngineHost.Run(6);
-			string a = session.Run("show");
-			session.Run("click Stay");
-			EngineHost.Run(30);
-			string view = session.Run("show");
-			if (!view.Contains("Instructions: Pick opponent")) File.WriteAllText("/tmp/cm-loop-" + r + ".txt", a + "\n=====\n" + view + "\n" + session.Run("log"));
-		}
-	}
-
 	// Cards "AH KH ..." as inactive objects: no engine start needed to rank them.
 	static List<USAnimatableCard> Hand(string cards) {
 		return cards.Split(' ').Select(name => {
@@ -228,6 +217,8 @@ public class CardMatchPokerTests : IDisposable {
 			{ "10C JD QS KH AD", SLPokerHandRank.STRAIGHT }, { "7C 7D 2H 7S 9C", SLPokerHandRank.THREE_OF_A_KIND },
 			{ "4C 9S 4D KC 9H", SLPokerHandRank.TWO_PAIR }, { "4C 9S 4D KC JH", SLPokerHandRank.ONE_PAIR },
 			{ "2C 9S 5D KC JH", SLPokerHandRank.ONE_UP },
+			// Six cards, as after a draw: the best five make the hand.
+			{ "3S 8C 4S 6H 5C 7H", SLPokerHandRank.STRAIGHT }, { "2D 9D 5D KD JD 4D", SLPokerHandRank.FLUSH },
 		};
 		foreach (var hand in hands) Assert.Equal(hand.Value + " " + hand.Key, Ranked(hand.Key).rank + " " + hand.Key);
 	}
