@@ -70,7 +70,7 @@ namespace FreecellSolver {
 		GameState start;
 		int bound;
 		HashSet<ulong> seen = new HashSet<ulong>();
-		List<Node> heap = new List<Node>();
+		SolverHeap<Node> heap = new SolverHeap<Node>(Before);
 		int made;
 		Node win;
 
@@ -101,9 +101,9 @@ namespace FreecellSolver {
 			if (start.Won()) {
 				win = root;
 			}
-			Push(root);
+			heap.Push(root);
 			while (win == null && heap.Count > 0 && made < bound * 100L) {
-				Expand(Pop());
+				Expand(heap.Pop());
 			}
 			if (win == null) {
 				return null;
@@ -206,7 +206,7 @@ namespace FreecellSolver {
 			if (state.Won()) {
 				win = node;
 			}
-			Push(node);
+			heap.Push(node);
 		}
 
 		/// <summary>
@@ -242,40 +242,8 @@ namespace FreecellSolver {
 			return score;
 		}
 
-		void Push(Node node) {
-			heap.Add(node);
-			for (int i = heap.Count - 1; i > 0 && Before(heap[i], heap[(i - 1) / 2]); i = (i - 1) / 2) {
-				Swap(i, (i - 1) / 2);
-			}
-		}
-
-		Node Pop() {
-			Node first = heap[0];
-			heap[0] = heap[heap.Count - 1];
-			heap.RemoveAt(heap.Count - 1);
-			for (int i = 0; ; ) {
-				int best = i;
-				for (int child = 2 * i + 1; child <= 2 * i + 2 && child < heap.Count; child++) {
-					if (Before(heap[child], heap[best])) {
-						best = child;
-					}
-				}
-				if (best == i) {
-					return first;
-				}
-				Swap(i, best);
-				i = best;
-			}
-		}
-
 		static bool Before(Node a, Node b) {
 			return a.Score != b.Score ? a.Score < b.Score : a.Order > b.Order;
-		}
-
-		void Swap(int i, int j) {
-			Node node = heap[i];
-			heap[i] = heap[j];
-			heap[j] = node;
 		}
 	}
 }

@@ -23,7 +23,7 @@ namespace KlondikeSolver {
 		}
 
 		List<Action> solution = new List<Action>();
-		List<Open> heap = new List<Open>();
+		SolverHeap<Open> heap = new SolverHeap<Open>(Before);
 		List<int> steps = new List<int>();
 
 		/// <summary>
@@ -57,13 +57,13 @@ namespace KlondikeSolver {
 			if (Won(root)) {
 				return Finish(parents, closedSteps, -1, -1);
 			}
-			Push(new Open { Priority = 16 * Score(root), Parent = -1, Step = -1 });
+			heap.Push(new Open { Priority = 16 * Score(root), Parent = -1, Step = -1 });
 			while (heap.Count > 0) {
 				if (closed.Count >= maxClosedCount) {
 					Finish(parents, closedSteps, best, -1);
 					return SolveResult.CouldNotComplete;
 				}
-				Open open = Pop();
+				Open open = heap.Pop();
 				byte[] st = open.Parent < 0 ? root : (byte[]) closed[open.Parent].Clone();
 				if (open.Parent >= 0) {
 					ApplyStep(st, open.Step, null);
@@ -86,7 +86,7 @@ namespace KlondikeSolver {
 					if (Won(child)) {
 						return Finish(parents, closedSteps, node, step);
 					}
-					Push(new Open { Priority = 16 * Score(child) + cost, Order = ++order, Parent = node, Step = step, Cost = cost });
+					heap.Push(new Open { Priority = 16 * Score(child) + cost, Order = ++order, Parent = node, Step = step, Cost = cost });
 				}
 			}
 			return SolveResult.Impossible;
@@ -304,36 +304,6 @@ namespace KlondikeSolver {
 			h = (h ^ h >> 33) * 0xFF51AFD7ED558CCDUL;
 			h = (h ^ h >> 33) * 0xC4CEB9FE1A85EC53UL;
 			return h ^ h >> 33;
-		}
-
-		void Push(Open open) {
-			heap.Add(open);
-			for (int i = heap.Count - 1; i > 0 && Before(heap[i], heap[(i - 1) / 2]); i = (i - 1) / 2) {
-				Open parent = heap[(i - 1) / 2];
-				heap[(i - 1) / 2] = heap[i];
-				heap[i] = parent;
-			}
-		}
-
-		Open Pop() {
-			Open top = heap[0];
-			heap[0] = heap[heap.Count - 1];
-			heap.RemoveAt(heap.Count - 1);
-			for (int i = 0; ; ) {
-				int least = i;
-				for (int c = 2 * i + 1; c <= 2 * i + 2 && c < heap.Count; c++) {
-					if (Before(heap[c], heap[least])) {
-						least = c;
-					}
-				}
-				if (least == i) {
-					return top;
-				}
-				Open swap = heap[i];
-				heap[i] = heap[least];
-				heap[least] = swap;
-				i = least;
-			}
 		}
 
 		/// <summary>
