@@ -57,18 +57,11 @@ public class StartTests : IDisposable {
 	}
 
 	[Fact]
-	public void StoredGameModeIsDealtInTheStoredTheme() {
-		Session session = StartWith(() => {
-			PlayerPrefs.SetInt("theme", (int)Theme.CANDY);
-			PlayerPrefs.SetString("gameMode", USConstants.FREECELL);
-			PlayerPrefs.SetString("lang", "en");
-		});
+	public void WithNoStoredGameTheModeWindowOpensAndNothingIsDealt() {
+		Session session = StartWith(() => PlayerPrefs.SetString("gameMode", ""));
 		string view = session.Run("show");
 
-		Assert.StartsWith("game: Freecell, theme: Candy, lang: en", view);
-		Assert.NotNull(Line(view, "Freecell 0:"));
-		int dealt = Enumerable.Range(0, 8).Sum(p => Line(view, "Pile " + p + ":").Split(' ').Length - 2);
-		Assert.Equal(52, dealt);
-		Assert.Contains("Game Name: Game: FreeCell", view);
+		Assert.Equal("windows: Game Mode Window", Line(view, "windows:"));
+		Assert.Null(Line(view, "Stack:"));
 	}
 }
