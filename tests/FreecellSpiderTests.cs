@@ -101,14 +101,15 @@ public class FreecellSpiderTests : IDisposable {
 		Session session = Start("FreeCell", "easy", false);
 		SLFreecell game = (SLFreecell)USManager.instance.game;
 
-		// New games until one has an ace on top and a card that another pile takes.
+		// New games until one has an ace on top and a card above two that another pile takes (a two
+		// would go on up with its ace as soon as a move lets the game state play safe cards).
 		string view = null, ace = null, card = null;
 		for (int i = 0; i < 40 && card == null; i++) {
 			if (i > 0) session.Run("click Restart");
 			view = session.Run("show");
 			var tops = Piles(view).Where(p => p.Key.StartsWith("Pile ")).Select(p => Top(p.Value)).ToList();
 			ace = tops.FirstOrDefault(c => Rank(c) == 1);
-			card = ace == null ? null : tops.FirstOrDefault(c => Rank(c) > 1 && tops.Any(t => Rank(t) == Rank(c) + 1 && Red(t) != Red(c)));
+			card = ace == null ? null : tops.FirstOrDefault(c => Rank(c) > 2 && tops.Any(t => Rank(t) == Rank(c) + 1 && Red(t) != Red(c)));
 		}
 		Assert.NotNull(card);
 		var dealt = Piles(view);
