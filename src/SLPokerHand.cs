@@ -1264,6 +1264,7 @@ delegate (USAnimatableCard x, USAnimatableCard y)
                 int nextContainer = 0;
                 foreach (USAnimatableCard card in matchedCards)
                 {
+                    card.dc = null;
                     MySeat.Tableau[nextContainer].PushCard(card, false, true, true, true);
                     nextContainer++;
                     yield return new WaitForSeconds(0.3f);
@@ -1385,6 +1386,7 @@ delegate (USAnimatableCard x, USAnimatableCard y)
                 int nextContainer = 0;
                 foreach (USAnimatableCard card in matchedCards)
                 {
+                    card.dc = null;
                     NextPlayerSeat.Tableau[nextContainer].PushCard(card, false, true, true, true);
                     nextContainer++;
                     yield return new WaitForSeconds(0.3f);

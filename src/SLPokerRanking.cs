@@ -591,12 +591,13 @@ public class PokerHandRankStraight : PokerHandRank
         if ((int)(cards[1].Rank) != (int)(cards[0].Rank) + 1)
         {
             start = 2;
+            second = (int)(cards[1].Rank) + 1;
         }
 
         int count = 0;
         for (int i = start; i < cards.Count; i++)
         {
-            if (count >= 5)
+            if (count >= 4)
             {
                 break;
             }
@@ -615,10 +616,10 @@ public class PokerHandRankStraight : PokerHandRank
             count++;
 
         }
-        this.match = cards.GetRange(Math.Max(0, cards.Count - 5), Math.Min(5, cards.Count));
+        this.match = cards.GetRange(start - 1, Math.Min(5, cards.Count - start + 1));
         this.remainder = new List<USAnimatableCard>();
 
-        // The run is the top five cards; with fewer than five, no straight is reported.
+        // The match is the run's five cards; with fewer than five, no straight is reported.
         if (match.Count < 5)
         {
             return false;
@@ -889,7 +890,7 @@ public class PokerHandRankStraightFlush : PokerHandRank
 
         if (straight.Matches(cards) && flush.Matches(cards))
         {
-            this.match = new List<USAnimatableCard>(cards);
+            this.match = new List<USAnimatableCard>(straight.match);
             this.remainder = new List<USAnimatableCard>();
             return true;
         }

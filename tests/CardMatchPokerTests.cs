@@ -123,7 +123,14 @@ public class CardMatchPokerTests : IDisposable {
 		view = session.Run("show");
 		Assert.Equal("Instructions: Pick opponent", Line(view, "Instructions:"));
 		Assert.Equal("Your Hand: " + mine, Line(view, "Your Hand:"));
-		Assert.Equal(4, view.Split('\n').Count(l => l.StartsWith("Hand: ")));
+		// Each seat, in order, shows the whole hand it is named by.
+		string[] named = view.Split('\n').Where(l => l.StartsWith("Hand: ")).Select(l => l.TrimEnd('\r')).ToArray();
+		Assert.Equal(4, named.Length);
+		for (int s = 0; s < 4; s++) {
+			string[] shown = Seat(view, s).Select(c => c.Trim('[', ']')).ToArray();
+			PokerHandRank kept = shown.Length > 1 ? Ranked(string.Join(" ", shown)) : null;
+			Assert.Equal(named[s] + " " + shown.Length, kept == null ? "Hand: One Up 1" : "Hand: " + kept.GetDescription() + " " + kept.match.Count);
+		}
 		Assert.Contains("Online", Line(view, "buttons:"));
 
 		session.Run("click Restart");
@@ -219,8 +226,11 @@ public class CardMatchPokerTests : IDisposable {
 			{ "2C 9S 5D KC JH", SLPokerHandRank.ONE_UP },
 			// Six cards, as after a draw: the best five make the hand.
 			{ "3S 8C 4S 6H 5C 7H", SLPokerHandRank.STRAIGHT }, { "2D 9D 5D KD JD 4D", SLPokerHandRank.FLUSH },
+			{ "4C 5S 6D 7C 8S KC", SLPokerHandRank.STRAIGHT }, { "2C 4C 5S 6D 7C 8S", SLPokerHandRank.STRAIGHT },
+			{ "4C 5S 6D 7C 8S 8H", SLPokerHandRank.STRAIGHT }, { "2S 3S 4S 5S 6S 9S", SLPokerHandRank.STRAIGHT_FLUSH },
 		};
 		foreach (var hand in hands) Assert.Equal(hand.Value + " " + hand.Key, Ranked(hand.Key).rank + " " + hand.Key);
+		Assert.Equal("4C 5S 6D 7C 8S", string.Join(" ", Ranked("4C 5S 6D 7C 8S KC").match.Select(c => c.name)));
 	}
 
 	[Fact]
