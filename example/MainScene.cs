@@ -17,6 +17,9 @@ namespace Example {
 		SLUndoManager undo;
 		SLPlayGames playGames;
 		GameObject prefabRoot, canvas, settingsWindow, gameModeWindow, languageWindow, winWindow, rateWindow;
+		// The scene's mixer: the card sounds go through its Sound Effects group, the music through Music.
+		readonly AudioMixer mixer = new AudioMixer { name = "Main Mixer" };
+		AudioMixerGroup soundEffects;
 		readonly List<GameObject> undoButtons = new List<GameObject>();
 
 		public static readonly string[] ThemeButtons = { "Random", "Pond", "Spooky", "Aliens", "Candy", "Retro", "Pirates", "Plain" };
@@ -50,14 +53,15 @@ namespace Example {
 			SLLoader loader = managers.Add<SLLoader>();
 			playGames = managers.Add<SLPlayGames>();
 			manager = managers.Add<USManager>();
+			soundEffects = new AudioMixerGroup { name = "Sound Effects", audioMixer = mixer };
 			GameObject audio = Go("Audio", managers);
-			audio.Add<AudioSource>();
+			audio.Add<AudioSource>(a => a.outputAudioMixerGroup = soundEffects);
 			audio.Add<USAudioManager>(a => {
 				a.cardPlace = Clip("Card Place"); a.wasteToStack = Clip("Waste To Stack"); a.cardFlip = Clip("Card Flip");
 				a.cardDeal = Clip("Card Deal"); a.cardsDeal = Clip("Cards Deal");
 			});
 			GameObject music = Go("Background Music", managers);
-			music.Add<AudioSource>(a => { a.loop = true; a.volume = 1; });
+			music.Add<AudioSource>(a => { a.loop = true; a.volume = 1; a.outputAudioMixerGroup = new AudioMixerGroup { name = "Music", audioMixer = mixer }; });
 			music.Add<SLBackgroundMusic>(m => { m.yieldTime = 0.2f; m.delta = 0.1f; });
 
 			prefabRoot = prefabs;
@@ -216,7 +220,7 @@ namespace Example {
 			I18n(loader.uiLoader, "Loading", "loader.text");
 			GameObject login = Go("Login Panel", canvas);
 			login.Add<SLLogin>(l => {
-				l.uiPlayLogin = Btn(login, "Play Login", "button.playlogin", () => events.TriggerEventFromGUI(SLEvents.LOGGED_IN)).gameObject;
+				l.uiPlayLogin = Btn(login, "Play Login", "button.playlogin", () => GooglePlayGames.PlayGamesPlatform.Instance.Authenticate(ok => USEventManager.TriggerEvent(ok ? SLEvents.LOGGED_IN : SLEvents.LOGIN_FAILED))).gameObject;
 				l.uiGuestLogin = Btn(login, "Guest Login", "button.guestlogin", () => SLWindowManager.instance.HideWindow(login)).gameObject;
 			});
 
@@ -246,7 +250,7 @@ namespace Example {
 			settings.uiGameMode = modeButton.gameObject;
 			settings.uiHints = hints.gameObject; settings.uiHighlightMovable = movable.gameObject;
 			settings.ui3xDraw = three.gameObject; settings.uiSingleTap = singleTap.gameObject;
-			settings.mixer = new AudioMixer { name = "Main Mixer" };
+			settings.mixer = mixer;
 			settings.gameModeButton = modeButton;
 			settings.themeButtonIcon = themeIcon;
 			settings.klondikeIcon = Spr("Klondike Icon"); settings.freecellIcon = Spr("FreeCell Icon");

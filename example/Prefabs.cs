@@ -102,7 +102,7 @@ namespace Example {
 		// suit image and particles.
 		USDynamicContainer PilePrefab() {
 			GameObject go = Go("Dynamic Container", prefabRoot);
-			go.Add<AudioSource>(a => a.clip = Clip("Foundation"));
+			go.Add<AudioSource>(a => { a.clip = Clip("Foundation"); a.outputAudioMixerGroup = soundEffects; });
 			Go("Card Holder", go);
 			GameObject place = Go("Place Holder", go);
 			Rend(place, "Empty Pile");

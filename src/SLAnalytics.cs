@@ -34,6 +34,10 @@ public class SLAnalytics : MonoBehaviour {
 			USEventManager.StartListening (name, delegate () {
 				LogEvent (name);
 			});
+			// GameWon is fired with its WinEvent, which only one-argument listeners hear.
+			USEventManager.StartListening (name, delegate (object arg) {
+				LogEvent (name);
+			});
 		}	
 	}
 

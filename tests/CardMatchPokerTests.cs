@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Example;
+using Firebase.Analytics;
 using GooglePlayGames;
 using UnityEngine;
 using Xunit;
@@ -66,6 +67,7 @@ public class CardMatchPokerTests : IDisposable {
 		string view = session.Run("show");
 		Assert.Empty(Piles(view)[pairs[0][0]].Concat(Piles(view)[pairs[0][1]]));
 		Assert.Contains("Score: Score: 10", view);
+		FirebaseAnalytics.Events.Clear();
 		foreach (string[] pair in pairs.Skip(1)) {
 			session.Run("tap " + pair[0]);
 			session.Run("tap " + pair[1]);
@@ -73,6 +75,7 @@ public class CardMatchPokerTests : IDisposable {
 		view = session.Run("show");
 		Assert.All(Piles(view).Values, cards => Assert.Empty(cards));
 		Assert.Equal("Win Window", Line(view, "windows:").Substring(9));
+		Assert.Contains("GameWon", FirebaseAnalytics.Events);
 	}
 
 	// Seat s's cards as shown, left to right.

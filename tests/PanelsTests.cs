@@ -175,6 +175,13 @@ public class PanelsTests : IDisposable {
 		session.Run("tap Stack");
 		foreach (string sound in new[] { "Audio plays Cards Deal", "Audio plays Card Flip", "Audio plays Card Place", "plays Foundation", "Audio plays Waste To Stack" })
 			Assert.Contains(UnityEngine.Debug.Lines, l => l.StartsWith("[Audio] ") && l.EndsWith(sound));
+		// The card sounds go through the Sound Effects group: silent with sound off, heard with it on.
+		foreach (bool on in new[] { false, true }) {
+			foreach (string click in new[] { "Settings", "Sound", "Close" }) session.Run("click " + click);
+			session.Run("wait 2");
+			session.Run("tap Stack");
+			Assert.Equal(!on, UnityEngine.Debug.Lines.Last(l => l.StartsWith("[Audio] Audio plays ")).EndsWith(" (silent)"));
+		}
 	}
 
 	[Fact]
