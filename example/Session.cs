@@ -36,13 +36,14 @@ namespace Example {
 				case "doubletap": result = DoubleTap(arg); break;
 				case "drag": result = Drag(arg); break;
 				case "click": result = Click(arg); break;
+				case "turn": result = Turn(arg); break;
 				case "show": return Show();
 				case "log": return Log();
 				case "peer":
 					result = GooglePlayGames.PlayGamesPlatform.DeliverOpponentMessage(arg) ? "delivered" : "no room to deliver to";
 					break;
 				case "quit": return "bye";
-				default: return "unknown command: " + command + " (wait, tap, doubletap, drag, click, show, log, peer, quit)";
+				default: return "unknown command: " + command + " (wait, tap, doubletap, drag, click, turn, show, log, peer, quit)";
 				}
 			} catch (Exception e) {
 				result = "error: " + e.Message;
@@ -63,6 +64,17 @@ namespace Example {
 				if (ahead > 0) System.Threading.Thread.Sleep(ahead);
 			}
 			return "waited " + arg + "s";
+		}
+
+		// Turns the device: the screen's orientation, width and height follow.
+		static string Turn(string arg) {
+			bool landscape = arg == "landscape";
+			if (!landscape && arg != "portrait") return "usage: turn portrait|landscape";
+			int shortSide = Math.Min(Screen.width, Screen.height), longSide = Math.Max(Screen.width, Screen.height);
+			Screen.orientation = landscape ? ScreenOrientation.LandscapeLeft : ScreenOrientation.Portrait;
+			Screen.width = landscape ? longSide : shortSide;
+			Screen.height = landscape ? shortSide : longSide;
+			return "turned to " + arg;
 		}
 
 		// ---- taps, drags and clicks, as the engine delivers them
@@ -158,7 +170,9 @@ namespace Example {
 		// "Restart (New game)": the button's name and, when it differs, its label.
 		static string Named(Button b) {
 			string caption = Caption(b.gameObject);
-			return b.name + (!string.IsNullOrEmpty(caption) && caption != b.name ? " (" + caption + ")" : "");
+			// The chosen difficulty's tick (an image-only child) shows beside its button.
+			bool ticked = b.GetComponentsInChildren<Image>().Any(i => i.name.EndsWith(" Tick"));
+			return b.name + (!string.IsNullOrEmpty(caption) && caption != b.name ? " (" + caption + ")" : "") + (ticked ? " ✓" : "");
 		}
 
 		static string Caption(GameObject go) {

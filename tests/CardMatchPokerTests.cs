@@ -75,6 +75,7 @@ public class CardMatchPokerTests : IDisposable {
 		view = session.Run("show");
 		Assert.All(Piles(view).Values, cards => Assert.Empty(cards));
 		Assert.Equal("Win Window", Line(view, "windows:").Substring(9));
+		Assert.Equal("Score: Score: " + pairs.Count() * 10, Line(view, "Score:"));
 		Assert.Contains("GameWon", FirebaseAnalytics.Events);
 	}
 
@@ -158,11 +159,11 @@ public class CardMatchPokerTests : IDisposable {
 		SLPokerHand game = UnityEngine.Object.FindObjectOfType<SLPokerHand>();
 		var seen = new List<string>();
 		Live<UnityEngine.UI.Button>().Single(b => b.name == "Online").onClick.Invoke();
-		for (int f = 0; f < 4; f++) {
+		for (int f = 0; f < 5; f++) {
 			EngineHost.Frame();
 			seen.Add(game.uiWaitingForMatch.activeSelf ? game.uiMatchLoadingProgressText.text : "closed " + game.uiMatchLoadingProgressText.text);
 		}
-		Assert.Equal(new[] { "20%", "50%", "100%", "closed Ready" }, seen);
+		Assert.Equal(new[] { "", "20%", "50%", "100%", "closed Ready" }, seen);
 
 		// The dealer (this player) broadcasts its shuffle and deals it; it is our turn.
 		string shuffle = PlayGamesPlatform.Broadcasts.Single(m => m.StartsWith("{\"Cmd\":0,\"NextPlayerIdx\":0,"));

@@ -17,6 +17,7 @@ namespace UnityEngine {
 		static readonly List<KeyValuePair<Object, double>> pendingDestroy = new List<KeyValuePair<Object, double>>();
 		static readonly List<GameObject> pendingWake = new List<GameObject>();
 		static int suspend;
+		static bool inFrame;
 		static double fixedTime;
 
 		/// <summary>Destroys every object (they become `== null`) and clears time, log lines, scene
@@ -44,6 +45,7 @@ namespace UnityEngine {
 		/// coroutines, LateUpdate, OnGUI, then the destroys that are due.</summary>
 		public static void Frame(float deltaTime = 1f / 30f) {
 			Time.frameCount++;
+			inFrame = true;
 			Time.deltaTime = deltaTime;
 			Time.timeD += deltaTime;
 			SceneManager.LoadPending();
@@ -65,6 +67,7 @@ namespace UnityEngine {
 			var due = pendingDestroy.Where(p => p.Value <= Time.timeD + 1e-9).ToList();
 			pendingDestroy.RemoveAll(due.Contains);
 			foreach (var p in due) DestroyNow(p.Key);
+			inFrame = false;
 		}
 
 		/// <summary>Frames until that much game time has passed.</summary>
@@ -248,7 +251,8 @@ namespace UnityEngine {
 		}
 
 		static void Step(Coroutine co) {
-			co.stepFrame = Time.frameCount;
+			// What the host does between frames (input, the first scene) is part of the next frame.
+			co.stepFrame = Time.frameCount + (inFrame ? 0 : 1);
 			co.wait = null;
 			while (!co.done) {
 				IEnumerator e = co.stack.Peek();
