@@ -32,12 +32,12 @@ public class SLConfig : MonoBehaviour
 	void Awake()
     {
         // Calls through the property, which finds and initialises the instance; a second SLConfig
-        // in the scene destroys its own GameObject.
+        // in the scene destroys its own GameObject, while this one, found by an earlier read, stays.
         if (_instance == null)
         {
             instance.Init();
         }
-        else {
+        else if (_instance != this) {
             Destroy(gameObject);
         }
     }

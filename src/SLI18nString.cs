@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
@@ -13,10 +14,24 @@ public class SLI18nString : MonoBehaviour {
 	private string value;
 	private string result;
 	private string lastLang;
+	// The data keys Start listens to, so the listeners go with this label.
+	private readonly List<string> listening = new List<string>();
+	// The label's own alignment, put back when the language leaves Arabic.
+	private TextAnchor alignment;
 
 	private void Awake () {
 		// Records the language at wake so Update only reacts to later switches.
 		lastLang = USSettings.instance.lang;
+		Text text = GetComponent<Text>();
+		if (text != null) {
+			alignment = text.alignment;
+		}
+	}
+
+	private void OnDestroy () {
+		foreach (string name in listening) {
+			USEventManager.StopListening("DataChanged_" + name, new UnityEngine.Events.UnityAction (OnDataChanged));
+		}
 	}
 
 	private void Start () {
@@ -35,6 +50,7 @@ public class SLI18nString : MonoBehaviour {
 		result = Regex.Replace(value, @"{(\w+)}", m => {
 			// 增加事件监听
 			USEventManager.StartListening("DataChanged_" + m.Groups[1].Value, new UnityEngine.Events.UnityAction (OnDataChanged));
+			listening.Add(m.Groups[1].Value);
 			// 返回值
 			return USData.instance.GetValue(m.Groups[1].Value);
 		});
@@ -65,13 +81,18 @@ public class SLI18nString : MonoBehaviour {
 	private void OnValueChanged () {
 		Text text = GetComponent<Text>();
 		// For Arabic, left anchors flip to their right-side match; other anchors stay as they are.
+		// Other languages take the label's own alignment.
 		if (text != null && USSettings.instance.lang == "ar") {
 			text.horizontalOverflow = HorizontalWrapMode.Overflow;
 			if (text.alignment == TextAnchor.UpperLeft) {
 				text.alignment = TextAnchor.UpperRight;
 			} else if (text.alignment == TextAnchor.MiddleLeft) {
 				text.alignment = TextAnchor.MiddleRight;
+			} else if (text.alignment == TextAnchor.LowerLeft) {
+				text.alignment = TextAnchor.LowerRight;
 			}
+		} else if (text != null) {
+			text.alignment = alignment;
 		}
 		if (text != null) {
 			text.text = result;

@@ -17,6 +17,11 @@ public class SLSpawnParticlesOnScreen : MonoBehaviour
         bats = this.batParticleSystemObject.GetComponent<ParticleSystem>();
     }
 
+    void OnDestroy()
+    {
+        USEventManager.StopListening("DealingStarted", OnDealingStarted);
+    }
+
     void OnDealingStarted()
     {
         bats.Play();

@@ -16,6 +16,11 @@ public class SLSpawnPrefab : MonoBehaviour
         USEventManager.StartListening(this.eventName, OnEvent);
     }
 
+    void OnDestroy()
+    {
+        USEventManager.StopListening(this.eventName, OnEvent);
+    }
+
 	/// <summary>
 	/// The event payload must be a Transform; any other object makes the cast throw.
 	/// </summary>

@@ -145,14 +145,12 @@ public class USAnimatableCard : MonoBehaviour {
             return;
         }
         SLStandardGame.draggingCard = null;
-        if (dropZone) {
-            // Accepts is checked again on release, since the zone was captured on trigger enter.
-            if (dropZone.dc != this.dc && dropZone.dc.Accepts(this)) {
-                USEventManager.TriggerEvent("CardPlace");
-                dropZone.dc.PushCard (this, false, false, false, true);
-                if (dropZone.dc.tag == "Foundation") {
-                    card.DropFoundation();
-                }
+        // Accepts is checked again on release, since the zone was captured on trigger enter.
+        if (dropZone && dropZone.dc != this.dc && dropZone.dc.Accepts(this)) {
+            USEventManager.TriggerEvent("CardPlace");
+            dropZone.dc.PushCard (this, false, false, false, true);
+            if (dropZone.dc.tag == "Foundation") {
+                card.DropFoundation();
             }
         }
         else {
@@ -195,7 +193,8 @@ public class USAnimatableCard : MonoBehaviour {
 
     public void DisownChildren() {
         foreach (USAnimatableCard c in this.GetComponentsInChildren<USAnimatableCard> ()) {
-            c.gameObject.transform.parent = null;
+            // GetComponentsInChildren lists this card first; it stays where it is.
+            if (c != this) c.gameObject.transform.parent = null;
         }
     }
 
@@ -376,12 +375,12 @@ public class USAnimatableCard : MonoBehaviour {
 
     public void SetEnabled(bool cardEnabled) {
         this.cardEnabled = cardEnabled;
+        HideHint();
         if (cardEnabled) {
             SetToDefaultColor();
         } else {
             Greyout();
         }
-        HideHint();
     }
 
     /// <summary>

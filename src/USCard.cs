@@ -22,6 +22,10 @@ public class USCard : MonoBehaviour {
         anim = GetComponent<Animator> ();
     }
 
+    void OnDestroy() {
+        USEventManager.StopListening(SLEvents.THEME_CHANGED, new UnityEngine.Events.UnityAction(OnThemeChanged ));
+    }
+
 	// Use this for initialization
 	void Start () {
         SetMaterial();

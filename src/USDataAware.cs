@@ -23,6 +23,10 @@ public class USDataAware : MonoBehaviour {
         USEventManager.StartListening("DataChanged_"+key, new UnityAction(OnValueChanged));
     }
 
+    void OnDestroy () {
+        USEventManager.StopListening("DataChanged_"+key, new UnityAction(OnValueChanged));
+    }
+
     void Update() {
         if (lerping) {
             // The integer is lerped with smoothstep over 0.5 s, then ends on the exact target.

@@ -13,6 +13,10 @@ public class USDataAwareShowHide : MonoBehaviour {
         USEventManager.StartListening("DataChanged_"+key, new UnityAction(OnValueChanged));
     }
 
+    void OnDestroy () {
+        USEventManager.StopListening("DataChanged_"+key, new UnityAction(OnValueChanged));
+    }
+
     void OnValueChanged() {
         String value = USData.instance.GetValue(key);
         // Only "true", ignoring case, shows the component; null or anything else hides it.

@@ -53,6 +53,10 @@ public class USDynamicContainer : MonoBehaviour
         dropZone = transform.Find("Drop Zone").gameObject.GetComponent<USDropZone>();
     }
 
+    private void OnDestroy () {
+        USEventManager.StopListening("ScreenOrientationChanged", OnScreenOrientationChanged);
+    }
+
     private void OnScreenOrientationChanged()
     {
         UpdateCards(false);

@@ -14,6 +14,10 @@ public class USEventAware : MonoBehaviour  {
         USEventManager.StartListening(eventName, OnEvent);
 	}
 
+    void OnDestroy () {
+        USEventManager.StopListening(eventName, OnEvent);
+    }
+
     private void OnEvent()
     {
         action.Invoke();

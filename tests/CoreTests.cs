@@ -36,6 +36,20 @@ public class CoreTests {
 	}
 
 	[Fact]
+	public void ConfigReadBeforeItsAwakeIsKeptAndLoaded() {
+		EngineHost.Reset();
+		SLConfig config = null;
+		EngineHost.BuildScene(() => {
+			config = new GameObject("Managers").AddComponent<SLConfig>();
+			// Another script's Awake may read the config before this one wakes.
+			Assert.Same(config, SLConfig.instance);
+		});
+		EngineHost.Run(1);
+		Assert.True(config);
+		Assert.Equal(USConstants.KLONDIKE, SLConfig.instance.config.defaultGameMode);
+	}
+
+	[Fact]
 	public void UndoPutsBackTheMoveAndItsSideEffectsAndFiresUndo() {
 		string prefs = Path.GetTempFileName();
 		Session session = new Session(prefs);
