@@ -398,9 +398,9 @@ public class SLCardMatch : SLGame {
 		cellWidth = screenWidth / cols;
 		cellHeight = screenHeight / rows;
 		
-		// Fits the card to the smaller cell side while keeping the card aspect ratio, so cards
-		// never overlap neighbouring cells.
-		if (cellWidth > cellHeight) {
+		// Fits the card to the cell side that limits it while keeping the card aspect ratio, so
+		// cards never overlap neighbouring cells.
+		if (cellWidth * USConstants.CARD_ASPECT_RATIO > cellHeight) {
 			cardHeight = cellHeight;
 			cardWidth = cardHeight / USConstants.CARD_ASPECT_RATIO;
 		}
@@ -453,7 +453,7 @@ public class SLCardMatch : SLGame {
 		cellWidth = screenWidth / cols;
 		cellHeight = screenHeight / rows;
 		
-		if (cellWidth > cellHeight) {
+		if (cellWidth * USConstants.CARD_ASPECT_RATIO > cellHeight) {
 			cardHeight = cellHeight;
 			cardWidth = cardHeight / USConstants.CARD_ASPECT_RATIO;
 		}
@@ -607,7 +607,7 @@ public class SLCardMatch : SLGame {
 		// finished.
 		playTime =	Time.time - dealtTime;
 		string playMinutes	= Mathf.Floor(playTime / 60).ToString("00");
-		string playSeconds	= (playTime % 60).ToString("00");
+		string playSeconds	= Mathf.Floor(playTime % 60).ToString("00");
 		if (dealing || !dealt) {
 			playMinutes = "00";
 			playSeconds = "00";
@@ -644,6 +644,7 @@ public class SLCardMatch : SLGame {
 		moves = 80;
 		score = 100;
 		playTime = 59;
+		dealtTime = Time.time - playTime;
 		Win ();
 	}
 
@@ -783,6 +784,7 @@ public class SLCardMatch : SLGame {
 			list[k] = list[n];
 			list[n] = value;
 		}
+		provider.Dispose();
 	}
 
 	public void RemoveAllCardsFromAllContainers () {

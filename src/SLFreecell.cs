@@ -394,11 +394,12 @@ public class SLFreecell : SLGame{
             moves++;
         }
 
-        // openFreeCells is tracked only from tags. A move from one free cell to another changes
-        // neither count.
+        // openFreeCells is tracked only from tags. A move from one free cell to another takes one
+        // and frees one, so the count stays.
         if(cardMove.To.tag == "Freecell"){
             openFreeCells--;
-        }else if(cardMove.From.tag == "Freecell"){
+        }
+        if(cardMove.From.tag == "Freecell"){
             openFreeCells++;
         }
 
@@ -632,7 +633,7 @@ public class SLFreecell : SLGame{
                 if(!dc.HasCards() && !foundMtEmptyTableau && dc.tag == "Tableau"){
                     matches.Add(dc);
                     foundMtEmptyTableau = true;
-                }else{
+                }else if(dc.HasCards() || dc.tag != "Tableau"){
                     matches.Add(dc);
                 }
                 if(dc.tag == "Freecell"){
@@ -946,6 +947,7 @@ public class SLFreecell : SLGame{
         StopSolver();
 
         StopAutoPushingToFoundations();
+        StopCoroutine("Deal");
 
         rotator.StopPushingToRotator();
 

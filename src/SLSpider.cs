@@ -553,10 +553,12 @@ public class SLSpider : SLGame
 		{
 			moves++;
 			score--;
-			StartCoroutine(DrawCards());
+			drawCardsCR = DrawCards();
+			StartCoroutine(drawCardsCR);
 		}
 	}
 
+	private IEnumerator drawCardsCR;
 	private IEnumerator DrawCards()
 	{
 		if (stack.HasCards())
@@ -748,6 +750,11 @@ public class SLSpider : SLGame
 	{
 		USEventManager.TriggerEvent(SLEvents.TOGGLE_UI_VISIBILITY_OFF);
 		StopPushSequenceToFoundationCR();
+		if (drawCardsCR != null)
+		{
+			StopCoroutine(drawCardsCR);
+		}
+		StopCoroutine("Deal");
 		rotator.StopPushingToRotator();
 		SLUndoManager.instance.Reset();
 		USEventManager.TriggerEvent(SLEvents.REQUEST_AD);
@@ -856,7 +863,7 @@ public class SLSpider : SLGame
 		playTime = Time.time - dealtTime;
 
 		string minutes = Mathf.Floor(playTime / 60).ToString("00");
-		string seconds = (playTime % 60).ToString("00");
+		string seconds = Mathf.Floor(playTime % 60).ToString("00");
 
 		if (dealing || !dealt)
 		{
@@ -1179,5 +1186,6 @@ public class SLSpider : SLGame
 			list[k] = list[n];
 			list[n] = value;
 		}
+		provider.Dispose();
 	}
 }

@@ -405,10 +405,10 @@ public class SLStandardGame : SLGame {
         lastMoveMadeTime = USConstants.secondsSinceEpoch;
 
 
-        // While the position is impossible, the flag is flipped on every move rather than cleared.
-        // No hint thread is started until it becomes false again.
+        // Every move clears the flag, so a hint search starts for the new position; while the
+        // position is impossible there is no hint path to follow.
         if (impossible) {
-            hintSystemWaitForMove = !hintSystemWaitForMove;
+            hintSystemWaitForMove = false;
             return;
         } else {
             hintSystemWaitForMove = false;
@@ -832,6 +832,7 @@ public class SLStandardGame : SLGame {
         StopSolver();
 
         StopAutoPushingToFoundations();
+		StopCoroutine ("Deal");
 		rotator.StopPushingToRotator ();
 		SLUndoManager.instance.Reset ();
 		USEventManager.TriggerEvent(SLEvents.REQUEST_AD);
@@ -894,6 +895,7 @@ public class SLStandardGame : SLGame {
         // The solver is rebuilt from the exact order that the deal will use, and its draw count
         // matches the three-card setting.
         solver = new KlondikeSolver.Solitaire();
+        numDealCards = USSettings.instance.threeCard ? 3 : 1;
         solver.SetDrawCount(USSettings.instance.threeCard ? 3 : 1);
 
         solver.LoadSolitaire(ShuffleToKlondikeSolverString(allCards));
@@ -1126,7 +1128,7 @@ public class SLStandardGame : SLGame {
 		playTime = Time.time - dealtTime;
 
 		string minutes = Mathf.Floor(playTime / 60).ToString("00");
-		string seconds = (playTime % 60).ToString("00");
+		string seconds = Mathf.Floor(playTime % 60).ToString("00");
 
 		if (dealing || !dealt) {
 			minutes = "00";
@@ -1186,7 +1188,7 @@ public class SLStandardGame : SLGame {
 	}
 
 	private void OnRecycleWaste() {
-		// numDealCards is never changed in the code shown, so every recycle costs 100 points.
+		// Only a recycle in one-card draw costs 100 points.
 		if (numDealCards == 1) {
 			score -= 100;
 			if (score < 0) {
@@ -1286,6 +1288,7 @@ public class SLStandardGame : SLGame {
 	{
 		if(autoPushToFoundationsCR != null) {
 			StopCoroutine (autoPushToFoundationsCR);
+			autoPushToFoundationsCR = null;
 		}
 	}
 
@@ -1509,6 +1512,7 @@ public class SLStandardGame : SLGame {
             list[k] = list[n];
             list[n] = value;
         }
+        provider.Dispose();
     }
 
 

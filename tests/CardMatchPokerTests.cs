@@ -79,6 +79,27 @@ public class CardMatchPokerTests : IDisposable {
 		Assert.Contains("GameWon", FirebaseAnalytics.Events);
 	}
 
+	// On a near-square screen a cell is taller than wide but not as tall as a card: the cards fit
+	// the cells' height, so the rows stay on the screen (upright 4x4, on its side 6x4).
+	[Fact]
+	public void CardMatchGridFitsTheScreenHeightWhenTheCellsAreNarrowerThanACard() {
+		Session session = Start("Card Match");
+		foreach (var board in new[] { Tuple.Create("Easy", "portrait", 4), Tuple.Create("Intermediate", "landscape", 4) }) {
+			session.Run("click Settings");
+			session.Run("click " + board.Item1);
+			session.Run("turn " + board.Item2);
+			Screen.width = board.Item2 == "portrait" ? 1536 : 2048;
+			Screen.height = board.Item2 == "portrait" ? 2048 : 1536;
+			EngineHost.Run(1);
+			float depth = 10f - ((SLCardMatch)USManager.instance.game).padding;
+			float screenHeight = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width, Screen.height, depth)).z - 0.3f - Camera.main.ScreenToWorldPoint(new Vector3(0, 0, depth)).z;
+			var rows = Live<USDynamicContainer>().Where(p => p.HasCards()).Select(p => p.transform.position.z).Distinct().OrderBy(z => z).ToList();
+			Assert.Equal(board.Item3, rows.Count);
+			Assert.InRange(rows[1] - rows[0], 0, screenHeight / board.Item3 + 1e-4f);
+			Assert.InRange(SLLayout.instance.cardHeight, 0, screenHeight / board.Item3 + 1e-4f);
+		}
+	}
+
 	// Seat s's cards as shown, left to right.
 	static string[] Seat(string view, int s) {
 		return Piles(view).Where(p => p.Key.StartsWith("Pile " + s + ":")).SelectMany(p => p.Value).ToArray();

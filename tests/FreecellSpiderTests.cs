@@ -213,6 +213,13 @@ public class FreecellSpiderTests : IDisposable {
 		Assert.All(Enumerable.Range(0, 10), p => Assert.False(Top(dealtRow["Pile " + p]).StartsWith("[")));
 		session.Run("click Undo");
 		Assert.Equal(Table(view), Table(session.Run("show")));
+		// A restart while a row is still being dealt deals the new game alone.
+		session.Run("tap Stack");
+		session.Run("click Restart");
+		EngineHost.Run(1.5f);
+		var redealt = Piles(session.Run("show"));
+		Assert.Equal(50, redealt["Stack"].Length);
+		Assert.Equal(new[] { 6, 6, 6, 6, 5, 5, 5, 5, 5, 5 }, Enumerable.Range(0, 10).Select(p => redealt["Pile " + p].Length));
 
 		// The end of a game: six runs done, two to finish.
 		List<USAnimatableCard> pool = ClearTable();

@@ -245,6 +245,47 @@ public class KlondikeTests : IDisposable {
 		Assert.Equal(52, rotating());
 	}
 
+	[Fact]
+	public void RestartStopsTheDealAndTheLastCardsGoingUpAndTheNextGameIsWon() {
+		Session session = Start(false, false);
+		// A second restart while the first deal is still on its way deals one game, drawn once.
+		session.Run("click Restart");
+		session.Run("click Restart");
+		EngineHost.Run(1.5f);
+		string view = session.Run("show");
+		Assert.Single(Shown(view, "Waste"));
+		Assert.Equal(23, Shown(view, "Stack").Length);
+
+		// Every card turned up with two runs of twelve left on the table, so the last cards take a
+		// while to go up by themselves; the next game is dealt meanwhile.
+		NextDeal(session, Ladder.Take(7).Append("QC JD 10C 9D 8C 7D 6C 5D 4C 3D 2C AD KC JC 10D 9C 8D 7C 6D 5C 4D 3C 2D AC").ToArray());
+		foreach (string card in "AS AH 2H 3H 4H 5H 6H 7H 2S 3S 4S 5S 6S 7S 8H 9H 10H JH 8S 9S 10S".Split(' '))
+			session.Run("doubletap " + card);
+		session.Run("drag KH Pile 6");
+		session.Run("drag QS Pile 6");
+		session.Run("drag QC Pile 0");   // the card the deal drew
+		foreach (string drag in "JD 10C 9D 8C 7D 6C 5D 4C 3D 2C".Split(' ').Select(c => c + " Pile 0").Concat(new[] { "AD Diamonds", "KC Pile 5", "QD Pile 5" })
+			.Concat("JC 10D 9C 8D 7C 6D 5C 4D 3C 2D".Split(' ').Select(c => c + " Pile 5")).Append("AC Clubs")) {
+			if (!drag.StartsWith("QD")) session.Run("tap Stack");
+			session.Run("drag " + drag);
+		}
+		Assert.Contains("[Log] Auto pushing to foundations", UnityEngine.Debug.Lines);
+		Assert.NotEmpty(Shown(session.Run("show"), "Pile 0"));
+		NextDeal(session, Ladder.Take(7).Append("AC 2C 3C 4C 5C 6C 7C 8C 9C 10C JC QC KC AD 2D 3D 4D 5D 6D 7D 8D 9D 10D JD").ToArray());
+
+		// This game, its stock drawn one by one in foundation order, ends on a card from the table
+		// with nothing going up by itself: it is won.
+		session.Run("doubletap AC");
+		for (int i = 0; i < 23; i++) {
+			session.Run("tap Stack");
+			session.Run("doubletap Waste/1");
+		}
+		foreach (string card in "AS QD KD AH 2H 3H 4H 5H 6H 7H 2S 3S 4S 5S 6S 7S 8S 9S 10S JS 8H 9H 10H JH QH KH QS KS".Split(' '))
+			session.Run("doubletap " + card);
+		Assert.Contains("Win Window", Line(session.Run("show"), "windows:"));
+		Assert.Equal(1, PlayerPrefs.GetInt(USConstants.STATS_GAMES_WON));
+	}
+
 	// Lays cards face up on an emptied pile, bottom to top.
 	static USDynamicContainer Lay(string pile, params string[] cards) {
 		USDynamicContainer to = Pile(pile);
