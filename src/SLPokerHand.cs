@@ -32,6 +32,7 @@ public class SLPokerHand : SLMultiPlayerGame
         PLAY_CARD,
         DRAW_CARD,
         NEXT_PLAYER,
+        DRAW_WASTE_CARD,
     }
 
     class Seat
@@ -419,6 +420,7 @@ public class SLPokerHand : SLMultiPlayerGame
     }
 
     USAnimatableCard lastCardHighlighted;
+    bool drewFromWaste;
 
     void OnCardTapped (System.Object cardObj)
     {
@@ -452,6 +454,7 @@ public class SLPokerHand : SLMultiPlayerGame
             {
                 // Whichever pile is tapped, its top card goes into the current seat's discard
                 // column, refilling the slot left by the last discard.
+                drewFromWaste = card.dc == waste;
                 NextPlayerSeat.DiscardedDc.PushCard(card.dc.GetTopCard(), false, false, false, true);
                 stack.HideHint();
                 waste.HideHint();
@@ -809,7 +812,7 @@ public class SLPokerHand : SLMultiPlayerGame
         // Draw and play messages carry a container index as text. It must parse and fall within
         // 0..cols-1, or DiscardedDc would index past the tableau.
         int dcIndex = -1;
-        if ((msg.Cmd == (int)PVP_CMDS.DRAW_CARD || msg.Cmd == (int)PVP_CMDS.PLAY_CARD)
+        if ((msg.Cmd == (int)PVP_CMDS.DRAW_CARD || msg.Cmd == (int)PVP_CMDS.DRAW_WASTE_CARD || msg.Cmd == (int)PVP_CMDS.PLAY_CARD)
             && !(int.TryParse(msg.Payload, out dcIndex) && dcIndex >= 0 && dcIndex < cols))
         {
             Debug.LogWarning("Ignoring realtime message with container index " + msg.Payload);
@@ -842,9 +845,10 @@ public class SLPokerHand : SLMultiPlayerGame
                 Restart(false);
                 break;
             case PVP_CMDS.DRAW_CARD:
+            case PVP_CMDS.DRAW_WASTE_CARD:
                 debugText.text += NextPlayerSeat.Player.PlayerIdx + " drew card " + msg.Payload + "\n";
                 NextPlayerSeat.DiscardedDcIndex = dcIndex;
-                NextPlayerSeat.DiscardedDc.PushCard(stack.GetTopCard(), false, false, false, true);
+                NextPlayerSeat.DiscardedDc.PushCard((msg.Cmd == (int)PVP_CMDS.DRAW_WASTE_CARD ? waste : stack).GetTopCard(), false, false, false, true);
                 break;
             case PVP_CMDS.PLAY_CARD:
                 debugText.text += NextPlayerSeat.Player.PlayerIdx + " played card " + msg.Payload + " \n";
@@ -1069,6 +1073,7 @@ public class SLPokerHand : SLMultiPlayerGame
             list[k] = list[n];
             list[n] = value;
         }
+        provider.Dispose();
     }
 
     public void RemoveAllCardsFromAllContainers()
@@ -1109,7 +1114,7 @@ public class SLPokerHand : SLMultiPlayerGame
 
         if (pvp)
         {
-            SendRealtimePokerHandMsg(new PokerHandMessage((int)PVP_CMDS.DRAW_CARD, myPlayerIdx, MySeat.DiscardedDc.index.ToString()));
+            SendRealtimePokerHandMsg(new PokerHandMessage((int)(drewFromWaste ? PVP_CMDS.DRAW_WASTE_CARD : PVP_CMDS.DRAW_CARD), myPlayerIdx, MySeat.DiscardedDc.index.ToString()));
         }
 
         // Each bet costs 100 from the score, which Restart resets to 1000. The same 100 is added

@@ -169,7 +169,7 @@ public abstract class PokerHandRank : IComparable
     public abstract string GetDescription();
 
     /// <summary>
-    /// Orders by rank high to low, then suit high to low, with an Ace placed after any non-Ace
+    /// Orders by rank high to low, then suit high to low, with an Ace placed before any non-Ace
     /// card.
     /// </summary>
     protected void SortByRankAndSuit(List<USAnimatableCard> cards)
@@ -179,6 +179,10 @@ public abstract class PokerHandRank : IComparable
             var r = 0;
             r = -x.Rank.CompareTo(y.Rank);
             if (x.Rank == USValue.Ace && y.Rank != USValue.Ace)
+            {
+                r = -1;
+            }
+            else if (y.Rank == USValue.Ace && x.Rank != USValue.Ace)
             {
                 r = 1;
             }
@@ -193,8 +197,8 @@ public abstract class PokerHandRank : IComparable
     }
 
     /// <summary>
-    /// Ascending by default; desc flips the sign. An Ace against a non-Ace always returns m, so it
-    /// sorts after non-Aces ascending and before them descending.
+    /// Ascending by default; desc flips the sign. An Ace against a non-Ace always returns m (and a
+    /// non-Ace against an Ace -m), so it sorts after non-Aces ascending and before them descending.
     /// </summary>
     protected void SortByRank(List<USAnimatableCard> cards, bool desc = false)
     {
@@ -206,6 +210,10 @@ public abstract class PokerHandRank : IComparable
             if (x.Rank == USValue.Ace && y.Rank != USValue.Ace)
             {
                 r = m;
+            }
+            else if (y.Rank == USValue.Ace && x.Rank != USValue.Ace)
+            {
+                r = -m;
             }
             return r;
         });
@@ -325,12 +333,14 @@ public class PokerHandRankOnePair : PokerHandRank
             {
                 this.match = m;
 
-                // Remainder is taken by position from index 2, which equals the non-pair cards
-                // only when the pair sits at the front of the list.
+                // Remainder keeps every card outside the pair, in sorted order.
                 remainder = new List<USAnimatableCard>();
-                for (int j = 2; j < cards.Count; j++)
+                for (int j = 0; j < cards.Count; j++)
                 {
-                    remainder.Add(cards[j]);
+                    if (!m.Contains(cards[j]))
+                    {
+                        remainder.Add(cards[j]);
+                    }
                 }
                 return true;
             }
@@ -450,8 +460,8 @@ public class PokerHandRankTwoPairs : PokerHandRank
         var m1 = this.match[0];
         var m2 = ohand.match[0];
 
-        // Compares the first card of each match, then index 3 (a card of the second pair), and
-        // only when both ranks agree looks at the top kicker.
+        // Compares the first card of each match; when those ranks agree, index 3 (a card of the
+        // second pair) decides, and only when both ranks agree looks at the top kicker.
         if (m1.Rank == m2.Rank)
         {
             var m3 = this.match[3];
@@ -466,6 +476,8 @@ public class PokerHandRankTwoPairs : PokerHandRank
                 winningCards.Add(r > 0 ? s1 : s2);
                 return r;
             }
+            m1 = m3;
+            m2 = m4;
         }
 
         var z = m1.CompareTo(m2);
@@ -508,15 +520,18 @@ public class PokerHandRankThreeOfAKind : PokerHandRank
                 hash.Add(t.Rank, m);
             }
             m.Add(t);
-            // Returns on the first rank reaching three cards; remainder is again taken by position
-            // from index 3.
+            // Returns on the first rank reaching three cards; remainder keeps every other card, in
+            // sorted order.
             if (m.Count > 2)
             {
                 this.match = m;
                 this.remainder = new List<USAnimatableCard>();
-                for (int j = 3; j < cards.Count; j++)
+                for (int j = 0; j < cards.Count; j++)
                 {
-                    remainder.Add(cards[j]);
+                    if (!m.Contains(cards[j]))
+                    {
+                        remainder.Add(cards[j]);
+                    }
                 }
                 return true;
             }
@@ -608,6 +623,12 @@ public class PokerHandRankStraight : PokerHandRank
             }
             var m = cards[i];
             var cvalue = m.Rank == USValue.Ace ? 14 : (int)m.Rank;
+            // A card of the rank just taken (a pair inside the run) is left out of the run.
+            if (second - 1 == cvalue)
+            {
+                cards.RemoveAt(i--);
+                continue;
+            }
             if (second != cvalue)
             {
                 return false;
@@ -690,8 +711,14 @@ public class PokerHandRankFlush : PokerHandRank
     protected override int CompareHand(PokerHandRank o)
     {
         var ohand = (PokerHandRankFlush)o;
-        var m = this.match[this.match.Count - 1];
-        var om = ohand.match[this.match.Count - 1];
+        // Highest cards first; the first rank that differs decides.
+        var i = 0;
+        while (i < this.match.Count - 1 && this.match[i].Rank == ohand.match[i].Rank)
+        {
+            i++;
+        }
+        var m = this.match[i];
+        var om = ohand.match[i];
         var r = m.CompareTo(om);
 
         if (r > 0)
@@ -939,8 +966,8 @@ public class PokerHandRankRoyalFlush : PokerHandRank
             return false;
         }
 
-        // Requires an Ace at index 4 of the list as passed in, so input order matters.
-        if (cards[4].Rank == USValue.Ace)
+        // Requires the straight's run to end in an Ace.
+        if (straight.match[4].Rank == USValue.Ace)
         {
             this.match = new List<USAnimatableCard>(cards.GetRange(0, 5));
             this.remainder = new List<USAnimatableCard>();

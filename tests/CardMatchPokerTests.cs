@@ -199,6 +199,16 @@ public class CardMatchPokerTests : IDisposable {
 		session.Run("peer {\"Cmd\":1,\"NextPlayerIdx\":2,\"Payload\":\"6\"}");
 		Assert.Equal(view, session.Run("show"));
 		Assert.Equal(2, session.Run("log").Split('\n').Count(l => l.StartsWith("[Warning] Ignoring realtime message")));
+
+		// The opponent's draw from the waste takes the waste's top card; ours is sent as a draw from the waste.
+		session.Run("peer {\"Cmd\":4,\"NextPlayerIdx\":2,\"Payload\":\"0\"}");
+		Assert.Equal(played, Piles(session.Run("show"))["Pile 2:0"].Single().Trim('[', ']'));
+		played = Piles(view)["Pile 2:1"].Single().Trim('[', ']');
+		session.Run("peer {\"Cmd\":1,\"NextPlayerIdx\":2,\"Payload\":\"1\"}");
+		session.Run("peer {\"Cmd\":3,\"NextPlayerIdx\":0}");
+		session.Run("tap Waste");
+		Assert.Equal(played, Piles(session.Run("show"))["Pile 0:5"].Single().Trim('[', ']'));
+		Assert.Equal("{\"Cmd\":4,\"NextPlayerIdx\":0,\"Payload\":\"5\"}", PlayGamesPlatform.Broadcasts.Last());
 	}
 
 	// Cards "AH KH ..." as inactive objects: no engine start needed to rank them.
@@ -232,9 +242,12 @@ public class CardMatchPokerTests : IDisposable {
 			{ "3S 8C 4S 6H 5C 7H", SLPokerHandRank.STRAIGHT }, { "2D 9D 5D KD JD 4D", SLPokerHandRank.FLUSH },
 			{ "4C 5S 6D 7C 8S KC", SLPokerHandRank.STRAIGHT }, { "2C 4C 5S 6D 7C 8S", SLPokerHandRank.STRAIGHT },
 			{ "4C 5S 6D 7C 8S 8H", SLPokerHandRank.STRAIGHT }, { "2S 3S 4S 5S 6S 9S", SLPokerHandRank.STRAIGHT_FLUSH },
+			{ "4C 5S 5D 6D 7C 8S", SLPokerHandRank.STRAIGHT },
 		};
 		foreach (var hand in hands) Assert.Equal(hand.Value + " " + hand.Key, Ranked(hand.Key).rank + " " + hand.Key);
 		Assert.Equal("4C 5S 6D 7C 8S", string.Join(" ", Ranked("4C 5S 6D 7C 8S KC").match.Select(c => c.name)));
+		// The cards outside three of a kind, whichever sort first.
+		Assert.Equal("KC 2C", string.Join(" ", Ranked("KC 7D 7S 7H 2C").remainder.Select(c => c.name)));
 	}
 
 	[Fact]
@@ -244,10 +257,15 @@ public class CardMatchPokerTests : IDisposable {
 		Assert.Equal(1, compare("2D 9D 5D KD JD", "9C 7D 5S 8H 6C"));   // flush over straight
 		Assert.Equal(-1, compare("4C 9S 4D KC JH", "4S 9C 4H KS 9H"));  // one pair under two pairs
 		Assert.Equal(1, compare("2C 9S 5D KC JH", "2D 9C 5H QC JS"));   // king high over queen high
+		Assert.Equal(1, compare("AC 9S 5D 3C JH", "2D 9C 5H KC JS"));   // ace high over king high
 		Assert.Equal(1, compare("9C 9S 5D KC JH", "4C 4S 5H QC JS"));   // higher pair
 		Assert.Equal(1, compare("9C 9D 5D KC JH", "9S 9H 5H QC JS"));   // equal pairs: the club wins
 		Assert.Equal(-1, compare("9S 9H 5H QC JS", "9C 9D 5D KC JH"));
 		Assert.Equal(1, compare("9C 9D 4C 4D KC", "9S 9H 4S 4H QC"));   // equal pairs: the kicker
+		Assert.Equal(1, compare("9C 9D 5C 5D KC", "9S 9H 4S 4H QC"));   // equal top pairs: the second pair
+		Assert.Equal(1, compare("AC AD 2C 2D 9H", "KC KD QC QD JH"));   // aces up over kings up
+		Assert.Equal(1, compare("KD 9D 7D 5D 3D", "QS JS 10S 8S 6S"));  // flush: the highest card
+		Assert.Equal(-1, compare("KH 9H 7H 5H 3H", "KS QS 4S 3S 2S"));  // flush: equal highest, the next
 		Assert.Equal(1, compare("7C 7D 7S 2H 9C", "5C 5D 5S 2C 9D"));   // higher three
 		Assert.Equal(1, compare("10C JD QS KH AD", "9C 10D JS QH KD")); // ace-high straight
 		Assert.Equal(1, compare("KC KD KS 2H 2C", "QC QD QS AH AC"));   // full house by its three
