@@ -8,7 +8,7 @@ using GooglePlayGames;
 using UnityEngine;
 using Xunit;
 
-// J8 Card Match and J9, J10 Poker Hand through the example's scene, then the hand ranking they show.
+// Card Match and Poker Hand through the example's scene, then the hand ranking they show.
 public class CardMatchPokerTests : IDisposable {
 	readonly string prefs = Path.Combine(Path.GetTempPath(), "cardmatch-poker-" + Guid.NewGuid().ToString("N") + ".json");
 

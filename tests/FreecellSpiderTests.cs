@@ -6,7 +6,7 @@ using Example;
 using UnityEngine;
 using Xunit;
 
-// J6 FreeCell and J7 Spider played from the start through the example's scene, then the drag rules
+// FreeCell and Spider played from the start through the example's scene, then the drag rules
 // they rest on: FreeCell's run-size limit and Spider's same-suit runs.
 public class FreecellSpiderTests : IDisposable {
 	readonly string prefs = Path.Combine(Path.GetTempPath(), "freecell-spider-" + Guid.NewGuid().ToString("N") + ".json");

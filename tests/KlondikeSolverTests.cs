@@ -6,7 +6,7 @@ using KlondikeSolver;
 using Xunit;
 using Type = KlondikeSolver.Solitaire.Action.Type;
 
-// J3: the Klondike solver follows the table card move by card move and finds wins.
+// The Klondike solver follows the table card move by card move and finds wins.
 public class KlondikeSolverTests {
 	// A deal the solver wins within 100 closed positions, in draw 1 and in draw 3.
 	const string Winnable = "023052063040043071081042082061032111031102132101112103010093090041100012120130011022062070050091122030021020113133072123121080053092033013110131073060083051";

@@ -7,7 +7,7 @@ using Example;
 using UnityEngine;
 using Xunit;
 
-// J2 to J5: Klondike played from the start through the example's scene and commands, then the rules
+// Klondike played from the start through the example's scene and commands, then the rules
 // they rest on: what a pile accepts, the win score, and the shuffle order's card count.
 public class KlondikeTests : IDisposable {
 	readonly string prefs = Path.Combine(Path.GetTempPath(), "klondike-tests-" + Guid.NewGuid().ToString("N") + ".json");
@@ -71,7 +71,7 @@ public class KlondikeTests : IDisposable {
 	}
 
 	[Fact]
-	public void J2_DealDrawDragDoubleTapTurnOverRecycleAndThreeCardDraw() {
+	public void DealDrawDragDoubleTapTurnOverRecycleAndThreeCardDraw() {
 		Session session = Start(false, false);
 		NextDeal(session, Drags);
 		string time = Line(session.Run("show"), "Time:");
@@ -127,7 +127,7 @@ public class KlondikeTests : IDisposable {
 	}
 
 	[Fact]
-	public void J3_WinnableShuffleTimedAndAskedHintsImpossibleFlagAndAutoSolve() {
+	public void WinnableShuffleTimedAndAskedHintsImpossibleFlagAndAutoSolve() {
 		Session session = Start(true, true);
 		List<string> lines = null;
 		int ready = -1;
@@ -177,7 +177,7 @@ public class KlondikeTests : IDisposable {
 	}
 
 	[Fact]
-	public void J4_UndoTakesBackAMoveADrawOfThreeAndARecycleEachAsOneStep() {
+	public void UndoTakesBackAMoveADrawOfThreeAndARecycleEachAsOneStep() {
 		Session session = Start(true, true);
 		UnityEngine.Debug.isDebugBuild = true;   // the diagram text follows the position the hint search replays
 		NextDeal(session, Ladder);
@@ -211,7 +211,7 @@ public class KlondikeTests : IDisposable {
 	}
 
 	[Fact]
-	public void J5_LastCardsGoUpByThemselvesAndTheWinIsScoredShownAndReported() {
+	public void LastCardsGoUpByThemselvesAndTheWinIsScoredShownAndReported() {
 		Session session = Start(true, false, gamesWon: 1);
 		SLEvents.WinEvent win = null;
 		string atWin = null;

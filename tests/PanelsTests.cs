@@ -8,7 +8,7 @@ using GooglePlayGames;
 using UnityEngine;
 using Xunit;
 
-// J15-J21: Play Games screens, analytics, calendar, rules, UI bindings, card sounds and reset data,
+// Play Games screens, analytics, calendar, rules, UI bindings, card sounds and reset data,
 // through the example's main scene and commands.
 public class PanelsTests : IDisposable {
 	readonly string prefs = Path.Combine(Path.GetTempPath(), "panels-tests-" + Guid.NewGuid().ToString("N") + ".json");

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// J11-J14: game mode, settings, language and themes, through the example's main scene and commands.
+// Game mode, settings, language and themes, through the example's main scene and commands.
 public class SettingsTests : IDisposable {
 	readonly string prefs = Path.Combine(Path.GetTempPath(), "settings-tests-" + Guid.NewGuid().ToString("N") + ".json");
 

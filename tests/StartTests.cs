@@ -6,7 +6,7 @@ using GooglePlayGames;
 using UnityEngine;
 using Xunit;
 
-// J1 start-up through the example's main scene.
+// Start-up through the example's main scene.
 public class StartTests : IDisposable {
 	readonly string prefs = Path.Combine(Path.GetTempPath(), "start-tests-" + Guid.NewGuid().ToString("N") + ".json");
 
