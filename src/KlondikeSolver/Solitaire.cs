@@ -12,7 +12,7 @@ namespace KlondikeSolver {
 	public partial class Solitaire {
 		/// <summary>
 		/// One step of a solution. DRAW draws NumCards times (up to the draw count of cards each), then
-		/// moves the waste's top card From WASTE To a pile, or nothing when From is 99. NEW turns the
+		/// moves the waste's top card From WASTE To a pile, or nothing when From is NO_MOVE. NEW turns the
 		/// waste over into the stock. MOVE moves NumCards cards From To.
 		/// </summary>
 		public class Action {
@@ -40,7 +40,7 @@ namespace KlondikeSolver {
 		// then the stock in drawing order); the tableau piles bottom to top.
 		const int FOUND = 0, SIZE = 4, DOWN = 11, TALON_SIZE = 18, WASTE_SIZE = 19, TALON = 20, TABLEAU = 44, PILE = 19;
 		const int LENGTH = TABLEAU + 7 * PILE;
-		const int NO_MOVE = 99;
+		internal const int NO_MOVE = 99;
 
 		byte[] deck = new byte[52];
 		byte[] pos = new byte[LENGTH];

@@ -103,10 +103,10 @@ namespace KlondikeSolver {
 			SolveResult result = solitaire.SolveMinimal(MaxClosedCount, userMoves);
 			List<Solitaire.Action> solution = solitaire.GetSolution();
 			SolveResult = result;
-			int i = UserMovesMade.Count;
+			int actionsToSkip = UserMovesMade.Count;
 
 			foreach (Solitaire.Action action in solution) {
-				if (i-- > 0) {
+				if (actionsToSkip-- > 0) {
 					continue;
 				}
 				switch (action.type) {
@@ -119,9 +119,9 @@ namespace KlondikeSolver {
 					for (int j = 0; j < action.NumCards; j++) {
 						SolverActions.Add(new SLD());
 					}
-					// 99 marks a draw with no following move; otherwise the drawn card is moved as
+					// NO_MOVE marks a draw with no following move; otherwise the drawn card is moved as
 					// a single card.
-					if (action.From != 99) {
+					if (action.From != Solitaire.NO_MOVE) {
 							SolverActions.Add(new SLM(1, action.From, action.To));
 					}
 					break;
