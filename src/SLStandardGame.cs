@@ -69,7 +69,7 @@ public class SLStandardGame : SLGame {
 
 	int moves = 0;
 	int score = 0;
-	int loosingStreak=-1;
+	int losingStreak=-1;
 
 	int _numCardsOnFoundation = 0;
 	int numCardsOnFoundation {
@@ -268,16 +268,13 @@ public class SLStandardGame : SLGame {
 
  
         // Create cards
-        int index = 0;
         Array suits = Enum.GetValues(typeof(USFace));
-        List<List<USFace>> containerIndexlookup = new List<List<USFace>>();
         foreach (USFace suit in suits) {
-            Array faces = Enum.GetValues(typeof(USValue));
-            foreach(USValue face in faces) {
-                index++;
+            Array values = Enum.GetValues(typeof(USValue));
+            foreach(USValue value in values) {
                 USAnimatableCard card = Instantiate(this.animatableCardPrefab);
                 card.name = "Animatable Card";
-                card.GetComponentInChildren<USCard>().SetCardFace(suit, face);
+                card.GetComponentInChildren<USCard>().SetCardFace(suit, value);
 				this.allCards.Add (card);
 
             }
@@ -506,14 +503,12 @@ public class SLStandardGame : SLGame {
     
     private void OnCardTapped(System.Object cardObj) {
         USAnimatableCard card = (USAnimatableCard)cardObj;
-        USDynamicContainer container = card.dc;
-        if (card.card.faceDown && container.tag == "Stack") {
+        if (card.card.faceDown && card.dc.tag == "Stack") {
             this.OnRequestDraw();
         }
     }
 
     private void MoveToFoundation(USDynamicContainer foundation, USAnimatableCard card) {
-		USDynamicContainer prevContainer = card.dc;
 		USEventManager.TriggerEvent("CardPlace");
 		foundation.PushCard (card, false, false, false, true);
 		card.card.DropFoundation ();
@@ -633,7 +628,7 @@ public class SLStandardGame : SLGame {
 
         // This is the width left over after seven card columns. Half of it goes on each side,
         // which centres the row.
-        this.sidePadding = width - this.cardWidth * 7;
+        this.sidePadding = width - this.cardWidth * this.cols;
 
 		for (int col = 0; col < this.cols; col++) {
 
@@ -679,11 +674,10 @@ public class SLStandardGame : SLGame {
 		for (int col = 0; col < this.cols; col++) {
 			
 			float xPos = this.cardWidth / 2 + this.bottomLeft.x + (col * this.cardWidth) + this.sidePadding / 2;
-			float zPos = this.topRight.z - (tableauHeight / 2) - this.cardHeight;
-			float upSpacing = this.topRight.z - (this.cardHeight * 3 / 2);
+			float zPos = this.topRight.z - (this.cardHeight * 3 / 2);
 
 			USDynamicContainer dc = this.tableau [col];
-			dc.transform.position = new Vector3 (xPos, USConstants.CARD_THICKNESS, upSpacing);
+			dc.transform.position = new Vector3 (xPos, USConstants.CARD_THICKNESS, zPos);
 		}
 
         USEventManager.TriggerEvent("LayoutChanged");
@@ -718,13 +712,11 @@ public class SLStandardGame : SLGame {
         SLLayout.instance.cardWidth = this.cardWidth;
         SLLayout.instance.cardHeight = this.cardHeight;
 
-        float tableauHeight = height;
 
         
         for (int col = 0; col < this.cols; col++) {
 
             float xPos = this.bottomLeft.x + ((col+2) * this.cardWidth);
-            float yPos = this.topRight.z;
             float zPos = this.topRight.z;
 
             USDynamicContainer dc = this.tableau[col];
@@ -756,22 +748,22 @@ public class SLStandardGame : SLGame {
                     break;
                 case 3:
                     dc = this.hearts;
-                    xPos += cardWidth * 2 + (7 * cardWidth);
+                    xPos += cardWidth * 2 + (cols * cardWidth);
                     zPos += cardHeight * 3f;
                     break;
                 case 4:
                     dc = this.spades;
-                    xPos += cardWidth * 2 + (7 * cardWidth);
+                    xPos += cardWidth * 2 + (cols * cardWidth);
                     zPos += cardHeight * 3;
                     break;
                 case 5:
                     dc = this.diamonds;
-                    xPos += cardWidth * 2 + (7 * cardWidth);
+                    xPos += cardWidth * 2 + (cols * cardWidth);
                     zPos += cardHeight * 3;
                     break;
                 case 6:
                     dc = this.clubs;
-                    xPos += cardWidth * 2 + (7 * cardWidth);
+                    xPos += cardWidth * 2 + (cols * cardWidth);
                     zPos += cardHeight * 3;
                     break;
             }
@@ -860,7 +852,7 @@ public class SLStandardGame : SLGame {
         
 
 		numCardsOnFoundation = 0;
-		loosingStreak++;
+		losingStreak++;
 
 
         switch(USSettings.instance.difficulty) {
@@ -1243,7 +1235,7 @@ public class SLStandardGame : SLGame {
         }
      
 
-		loosingStreak = -1;
+		losingStreak = -1;
 		won = true;
 		foreach (USDynamicContainer container in allContainers) {
 			container.Show (false);
@@ -1317,7 +1309,7 @@ public class SLStandardGame : SLGame {
 								// The pause shrinks as the foundations fill, so auto-completion
 								// speeds up. With 0 cards on the foundations the wait is 0.4 s,
 								// with 26 it is 0.2 s, and with 52 it is 0.
-								yield return new WaitForSeconds (0.4f * (1f - ((float)numCardsOnFoundation / 52f)));
+								yield return new WaitForSeconds (0.4f * (1f - (numCardsOnFoundation / 52f)));
 								break;
 							}
 						}
@@ -1346,17 +1338,17 @@ public class SLStandardGame : SLGame {
 		int z = 0;
 		// Every card is first stacked on the stock with increasing depth. The deal duration is set
 		// to 1, then restored to LerpSpeed once dealing has finished.
-		foreach (USAnimatableCard dc in allCards) {
-			dc.Reset ();
-			dc.dc = null;
-            dc.card.FlipDown();
-            dc.duration = 1;
+		foreach (USAnimatableCard card in allCards) {
+			card.Reset ();
+			card.dc = null;
+            card.card.FlipDown();
+            card.duration = 1;
 
 
 			
 			
-			dc.transform.SetParent (stack.transform, true);
-			dc.transform.localPosition = new Vector3 (0, 0, -z * USConstants.CARD_THICKNESS);
+			card.transform.SetParent (stack.transform, true);
+			card.transform.localPosition = new Vector3 (0, 0, -z * USConstants.CARD_THICKNESS);
 
 
 			z++;
@@ -1368,20 +1360,20 @@ public class SLStandardGame : SLGame {
 		}
 		// This is the standard Klondike deal. Row i puts one card on each pile from i to 6, so
 		// pile j receives j+1 cards in total, which is 28 cards altogether.
-		for (int i = 0; i < 7; i++) {
-			for (int j = i; j < 7; j++) {
+		for (int i = 0; i < this.cols; i++) {
+			for (int j = i; j < this.cols; j++) {
 				USDynamicContainer container = this.tableau [j];
-				USAnimatableCard dc = this.DequeueDeck ();
+				USAnimatableCard card = this.DequeueDeck ();
 				// Move card back to transform of container then deal card
 				Vector3 pos = container.transform.position;
 
 				// If the deck runs out before the tableau is full, the next line fails with a null
 				// reference.
-				if (dc == null) {
+				if (card == null) {
 					Debug.LogError ("WYFFF");
 				}
-				dc.transform.position = pos;
-				container.DealCard (dc);
+				card.transform.position = pos;
+				container.DealCard (card);
 			}
 
 		}
@@ -1401,8 +1393,8 @@ public class SLStandardGame : SLGame {
 		// Deal the rest of the cards to the stack
 		this.deck.Reverse ();
 		while (deck.Count > 0) {
-			USAnimatableCard dc = this.DequeueDeck ();
-			stack.DealCard (dc);
+			USAnimatableCard card = this.DequeueDeck ();
+			stack.DealCard (card);
 		}
 
 		foreach (USDynamicContainer container in tableau) {
@@ -1473,9 +1465,9 @@ public class SLStandardGame : SLGame {
 		if(this.deck.Count == 0) {
 			return null;
 		}
-		USAnimatableCard dc = this.deck [0];
+		USAnimatableCard card = this.deck [0];
 		this.deck.RemoveAt (0);
-		return dc;
+		return card;
 	}
 
 	public IEnumerator PushToRotator () {
@@ -1544,9 +1536,9 @@ public class SLStandardGame : SLGame {
         // found actions through the same handlers, with one action per LerpSpeed interval.
         KlondikeSolver.SolverThread solver = new KlondikeSolver.SolverThread(ShuffleToKlondikeSolverString(allCards), movesMade, 50000);
 
-        Thread oThread = new Thread(new ThreadStart(solver.Solve));
+        Thread solverThread = new Thread(new ThreadStart(solver.Solve));
 
-        oThread.Start();
+        solverThread.Start();
         
         while (!solver.Solved) {
             yield return null;
@@ -1670,14 +1662,14 @@ public class SLStandardGame : SLGame {
         winnableGameGeneratorThread = null;
         
         
-        KlondikeSolver.SolveResult solverHintResult = winnableGameGeneratorSolverThread.SolveResult;
+        KlondikeSolver.SolveResult winnableResult = winnableGameGeneratorSolverThread.SolveResult;
 
 
-        Debug.Log("Winnable result:" + (solverHintResult));
+        Debug.Log("Winnable result:" + (winnableResult));
 
         // Anything other than Impossible is accepted, including searches that hit the node limit.
         // After an impossible deal, it waits a second and then tries a new shuffle.
-        if (solverHintResult != KlondikeSolver.SolveResult.Impossible) {
+        if (winnableResult != KlondikeSolver.SolveResult.Impossible) {
             winnableShuffle = new List<USAnimatableCard>(winnableShuffleTest);
         }
         else {
