@@ -71,7 +71,7 @@ public class SLFreecell : SLGame{
     private float dealtTime = 0;
     private float playTime = 0;
     private string playTimeFormatted;
-    int loosingStreak = -1;
+    int losingStreak = -1;
 
     //Win/Loose variables
     int moves = 0;
@@ -190,15 +190,15 @@ public class SLFreecell : SLGame{
     }
 
     private USDynamicContainer CreateContainer(string name, string tag, int index){
-        USDynamicContainer uSDynamicContainer = Instantiate(dynamicContainerPrefab);
-        uSDynamicContainer.transform.parent = sceneRoot.transform;
+        USDynamicContainer container = Instantiate(dynamicContainerPrefab);
+        container.transform.parent = sceneRoot.transform;
 
-        uSDynamicContainer.name = name;
-        uSDynamicContainer.tag = tag;
-        uSDynamicContainer.index = index;
-        allContainers.Add(uSDynamicContainer);
+        container.name = name;
+        container.tag = tag;
+        container.index = index;
+        allContainers.Add(container);
 
-        return uSDynamicContainer;
+        return container;
     }
 
     public void Initialize(){
@@ -230,14 +230,14 @@ public class SLFreecell : SLGame{
 
         //Setup tableau
         for (int c = 0; c < cols ; c++){
-            USDynamicContainer uSDynamicContainer = CreateContainer("Pile " + c, "Tableau", c);
-            tableau.Add(uSDynamicContainer);
+            USDynamicContainer pile = CreateContainer("Pile " + c, "Tableau", c);
+            tableau.Add(pile);
         }
 
         //Setup freecell
         for (int c = 0; c < 4 ; c++){
-            USDynamicContainer uSDynamicContainer = CreateContainer("Freecell " + c, "Freecell", c);
-            freeCells.Add(uSDynamicContainer);
+            USDynamicContainer freeCell = CreateContainer("Freecell " + c, "Freecell", c);
+            freeCells.Add(freeCell);
         }
 
         screenWidth = Screen.width;
@@ -245,15 +245,11 @@ public class SLFreecell : SLGame{
 
         AddEventListeners();
 
-        int count = 0;
-        List<List<USFace>> faceValueCache = new List<List<USFace>>();
-
         foreach(USFace face in Enum.GetValues(typeof(USFace))){
 
             List<USAnimatableCard> suitedCards = new List<USAnimatableCard>();
 
             foreach(USValue value in Enum.GetValues(typeof(USValue))){
-                count++;
                 // Cards are created suit by suit in enum order, and by ascending value within each
                 // suit. CardsToBeSynched relies on this order when it indexes suitedCards by rank.
                 USAnimatableCard animatableCard = Instantiate(animatableCardPrefab);
@@ -494,7 +490,6 @@ public class SLFreecell : SLGame{
     /// </summary>
     private bool FollowedHintMoveAreas(FreecellSolver.SolverAction hint, SLEvents.CardMove cardMove){
         FreecellSolver.SolverActionMoveBetweenAreas move = (FreecellSolver.SolverActionMoveBetweenAreas)hint;
-        USDynamicContainer dc = cardMove.From;
         return  (
                 move.SourceArea == FreecellSolver.Area.Foundation 
                 ||
@@ -510,13 +505,11 @@ public class SLFreecell : SLGame{
 
     private bool FollowedHintMoveCascades(FreecellSolver.SolverAction hint, SLEvents.CardMove cardMove){
         FreecellSolver.SolverActionMoveBetweenCascades move = (FreecellSolver.SolverActionMoveBetweenCascades)hint;
-        USDynamicContainer dc = cardMove.From;
         return cardMove.From.index == move.From && cardMove.To.index == move.To && cardMove.Count == move.NumCards;
     }
 
     private bool FollowedHintMoveToFreecell(FreecellSolver.SolverAction hint, SLEvents.CardMove cardMove){
         FreecellSolver.SolverActionToFreeCell move = (FreecellSolver.SolverActionToFreeCell)hint;
-        USDynamicContainer dc = cardMove.From;
         return cardMove.From.index == move.CascadeIndex && cardMove.From.tag == "Tableau" && cardMove.To.tag == "Freecell";
     }
 
@@ -576,8 +569,6 @@ public class SLFreecell : SLGame{
         bool didFoundation = false;
         bool didHint = false;
 
-        USDynamicContainer origin = card.dc;
-
         List<USDynamicContainer> matches = new List<USDynamicContainer>();
 
         USAnimatableCard parent = card.GetParent();
@@ -597,7 +588,7 @@ public class SLFreecell : SLGame{
 
         // Only the first empty pile found is offered, because any empty pile is an equal choice.
         // If the card is already the bottom card of its pile, no empty pile is offered.
-        bool foundMtEmptyTableau = parent == null;
+        bool foundEmptyTableau = parent == null;
 
         foreach(USDynamicContainer dc in allContainers){
 
@@ -630,9 +621,9 @@ public class SLFreecell : SLGame{
                         break;
                     }
                 }
-                if(!dc.HasCards() && !foundMtEmptyTableau && dc.tag == "Tableau"){
+                if(!dc.HasCards() && !foundEmptyTableau && dc.tag == "Tableau"){
                     matches.Add(dc);
-                    foundMtEmptyTableau = true;
+                    foundEmptyTableau = true;
                 }else if(dc.HasCards() || dc.tag != "Tableau"){
                     matches.Add(dc);
                 }
@@ -683,12 +674,9 @@ public class SLFreecell : SLGame{
 
     private void OnCardTapped(object cardObj){
         USAnimatableCard card = (USAnimatableCard)cardObj;
-        USDynamicContainer dc = card.dc;
     }
 
     private void MoveToFoundation(USDynamicContainer foundation, USAnimatableCard card, bool isAuto = false){
-        USDynamicContainer origin = card.dc;
-
         USEventManager.TriggerEvent("CardPlace");
         foundation.PushCard(card, false, isAuto, isAuto, true);
         card.card.DropFoundation();
@@ -749,29 +737,29 @@ public class SLFreecell : SLGame{
             float posX = ((cardWidth / 2) + bottomLeft.x) + (c * cardWidth) + (sidePadding / 2);
             float posY = topRight.z - (cardHeight / 2);
 
-            USDynamicContainer foundation = null;
+            USDynamicContainer slot = null;
 
             if(c < 4){
-                foundation = freeCells[c];
+                slot = freeCells[c];
             }
 
             switch(c){
                 case 4:
-                    foundation = hearts;
+                    slot = hearts;
                 break;
                 case 5:
-                    foundation = spades;
+                    slot = spades;
                 break;
                 case 6:
-                    foundation = diamonds;
+                    slot = diamonds;
                 break;
                 case 7:
-                    foundation = clubs;
+                    slot = clubs;
                 break;
             }
 
-            if(foundation != null){
-                foundation.transform.position = new Vector3(posX, USConstants.CARD_THICKNESS, posY);
+            if(slot != null){
+                slot.transform.position = new Vector3(posX, USConstants.CARD_THICKNESS, posY);
             }
         }
 
@@ -785,11 +773,10 @@ public class SLFreecell : SLGame{
         for(int c = 0; c < cols; c++){
 
             float posX = ((cardWidth / 2) + bottomLeft.x) + (c * cardWidth) + (sidePadding / 2);
-            float posY = topRight.z - ((trimmedHeight / 2) + cardHeight);
             float boxTopY = topRight.z - (1.5f * cardHeight);
 
-            USDynamicContainer foundation = tableau[c];
-            foundation.transform.position = new Vector3(posX, USConstants.CARD_THICKNESS, boxTopY);
+            USDynamicContainer pile = tableau[c];
+            pile.transform.position = new Vector3(posX, USConstants.CARD_THICKNESS, boxTopY);
         }
 
         USEventManager.TriggerEvent("LayoutChanged");
@@ -830,17 +817,14 @@ public class SLFreecell : SLGame{
         SLLayout.instance.cardWidth = cardWidth;
         SLLayout.instance.cardHeight = cardHeight;
 
-        float trimmedHeight = height;
-
         //tableau
         for(int c = 0; c < cols; c++){
 
             float posX = bottomLeft.x + ((c + 2) * cardWidth);
-            float posY = topRight.z;
             float boxTopY = topRight.z;
 
-            USDynamicContainer foundation = tableau[c];
-            foundation.transform.position = new Vector3(posX, USConstants.CARD_THICKNESS, boxTopY);
+            USDynamicContainer pile = tableau[c];
+            pile.transform.position = new Vector3(posX, USConstants.CARD_THICKNESS, boxTopY);
         }
 
         //freecell & foundations
@@ -851,10 +835,10 @@ public class SLFreecell : SLGame{
             float posX = (cardWidth / 2) + bottomLeft.x + (sidePadding / 2);
             float posY = topRight.z - (c * cardHeight);
 
-            USDynamicContainer foundation = null;
+            USDynamicContainer slot = null;
 
             if(c < 4){
-                foundation = freeCells[c];
+                slot = freeCells[c];
             }else{
                 // This offset and the three card heights added below give foundation c a vertical
                 // position of topRight.z - (c - 4) * cardHeight, which lines foundations 4 to 7 up
@@ -864,27 +848,27 @@ public class SLFreecell : SLGame{
 
             switch(c){
                 case 4:
-                    foundation = hearts;
+                    slot = hearts;
                     posX += (cardWidth * 2) + (cols * cardWidth);
                     posY += (cardHeight * 3);
                 break;
                 case 5:
-                    foundation = spades;
+                    slot = spades;
                     posX += (cardWidth * 2) + (cols * cardWidth);
                     posY += (cardHeight * 3);
                 break;
                 case 6:
-                    foundation = diamonds;
+                    slot = diamonds;
                     posX += (cardWidth * 2) + (cols * cardWidth);
                     posY += (cardHeight * 3);
                 break;
                 case 7:
-                    foundation = clubs;
+                    slot = clubs;
                     posX += (cardWidth * 2) + (cols * cardWidth);
                     posY += (cardHeight * 3);
                 break;
             }
-            foundation.transform.position = new Vector3(posX, USConstants.CARD_THICKNESS, posY);
+            slot.transform.position = new Vector3(posX, USConstants.CARD_THICKNESS, posY);
         }
 
         USEventManager.TriggerEvent("LayoutChanged");
@@ -976,7 +960,7 @@ public class SLFreecell : SLGame{
         USEventManager.TriggerEvent("DealingStarted");
 
         numCardsOnFoundation = 0;
-        loosingStreak++;
+        losingStreak++;
         score = 0;
         moves = 0;
 
@@ -1148,7 +1132,7 @@ public class SLFreecell : SLGame{
             yield return null;
         }
 
-        loosingStreak = -1;
+        losingStreak = -1;
 
         won = true;
 
@@ -1243,7 +1227,7 @@ public class SLFreecell : SLGame{
         gameStateStack.Push(gameState);
 
         //deal
-        for(int c = 0; c < 8; c++){
+        for(int c = 0; c < cols; c++){
 
             USDynamicContainer container = tableau[c];
 
@@ -1254,8 +1238,7 @@ public class SLFreecell : SLGame{
             for(int i = cascade.Cards.Count - 1; i >= 0; i--){
 
                 USAnimatableCard card = solverCards[cascade.Cards[i]];
-                Vector3 pos = container.transform.position;
-                card.transform.position = pos;
+                card.transform.position = container.transform.position;
 
                 container.DealCard(card);
             }
@@ -1322,23 +1305,22 @@ public class SLFreecell : SLGame{
         // Spades, Diamonds, Clubs order set up in Initialize must match the solver's suit order.
         for(int c = 0; c < gameState.Foundations.Count; c++){
             USDynamicContainer foundation = foundations[c];
-            int foundationCardRank = gameState.Foundations[c];
+            int topCardId = gameState.Foundations[c];
 
             //no cards on foundation
-            if(foundationCardRank == 0){
+            if(topCardId == 0){
                 continue;
             }
 
-            FreecellSolver.Card card = FreecellSolver.CardUtil.GetCard(foundationCardRank);
-            int rank = (int)card.rank;
+            FreecellSolver.Card card = FreecellSolver.CardUtil.GetCard(topCardId);
+            int rank = card.rank;
 
             List<USAnimatableCard> suitedCards = cardSuitLookup[foundation.face];
 
             // suitedCards is indexed by rank minus one, which relies on the cards being created in
             // ascending USValue order, Ace first.
             for(int i = foundation.NumCards(); i < rank; i++){
-                USAnimatableCard uSAnimatableCard = suitedCards[i];
-                cardsToSync.Add(uSAnimatableCard);
+                cardsToSync.Add(suitedCards[i]);
             }
         }
 
@@ -1379,8 +1361,7 @@ public class SLFreecell : SLGame{
                 if(card.dc == null){
                     if(foundation.Accepts(card)){
 
-                        Vector3 pos = foundation.transform.position;
-                        card.transform.position = pos;
+                        card.transform.position = foundation.transform.position;
 
                         foundation.DealCard(card);
                         numCardsOnFoundation++;
@@ -1606,8 +1587,8 @@ public class SLFreecell : SLGame{
 
         FreecellSolver.SolverThread solver = new FreecellSolver.SolverThread(gameState, 1000);
 
-        Thread oThread = new Thread(solver.Solve);
-        oThread.Start();
+        Thread solverThread = new Thread(solver.Solve);
+        solverThread.Start();
 
         while(!solver.Solved){
             yield return null;
