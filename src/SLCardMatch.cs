@@ -89,7 +89,7 @@ public class SLCardMatch : SLGame {
 
     //Game data
     private bool flippingUpAndDown = false;
-    private int loosingStreak = -1;
+    private int losingStreak = -1;
     private List<USAnimatableCard> allDealtCards;
 	private int _numCardsOnFoundation = 0;
 	/// <summary>
@@ -157,7 +157,7 @@ public class SLCardMatch : SLGame {
     #region Card Instantiation
 
 	private USDynamicContainer CreateContainer(String name,String tag,int index) {
-		USDynamicContainer newContainer = (USDynamicContainer) Instantiate(dynamicContainerPrefab);
+		USDynamicContainer newContainer = Instantiate(dynamicContainerPrefab);
 
 		newContainer.transform.parent = sceneRoot.transform;
 		newContainer.name = name;
@@ -198,7 +198,7 @@ public class SLCardMatch : SLGame {
 
 			foreach(USValue value in Enum.GetValues(typeof(USValue))) {
 
-				USAnimatableCard card1 = (USAnimatableCard) Instantiate(animatableCardPrefab);
+				USAnimatableCard card1 = Instantiate(animatableCardPrefab);
 				card1.name = "Animatable Card";
 				card1.GetComponentInChildren<USCard>().SetCardFace(face,value);
 				card1.transform.parent = sceneRoot.transform;
@@ -206,7 +206,7 @@ public class SLCardMatch : SLGame {
 					
 				card1.transform.localPosition = new Vector3(0,0,0);
 
-				USAnimatableCard card2 = (USAnimatableCard) Instantiate(animatableCardPrefab);
+				USAnimatableCard card2 = Instantiate(animatableCardPrefab);
 				card2.name = "Animatable Card";
 				card2.GetComponentInChildren<USCard>().SetCardFace(face,value);
 				card2.transform.parent = sceneRoot.transform;
@@ -383,20 +383,20 @@ public class SLCardMatch : SLGame {
 		// Pulls the top edge in by 0.3 world units before measuring the board.
 		topRight = new Vector3(topRight.x,topRight.y,topRight.z - 0.3f);
 		
-		float screenWidth = topRight.x - bottomLeft.x;
-		float screenHeight = topRight.z - bottomLeft.z;
+		float worldWidth = topRight.x - bottomLeft.x;
+		float worldHeight = topRight.z - bottomLeft.z;
 		
 		// Skips the rebuild when the world size has not changed, unless forced; Restart and Deal
 		// force it because the grid shape may have changed while the screen stayed the same.
-		if (!forceLayout && lastWidth == screenWidth && lastHeight == screenHeight) {
+		if (!forceLayout && lastWidth == worldWidth && lastHeight == worldHeight) {
 			return;
 		}
 		
-		lastWidth = screenWidth;
-		lastHeight = screenHeight;
+		lastWidth = worldWidth;
+		lastHeight = worldHeight;
 		
-		cellWidth = screenWidth / cols;
-		cellHeight = screenHeight / rows;
+		cellWidth = worldWidth / cols;
+		cellHeight = worldHeight / rows;
 		
 		// Fits the card to the cell side that limits it while keeping the card aspect ratio, so
 		// cards never overlap neighbouring cells.
@@ -416,9 +416,9 @@ public class SLCardMatch : SLGame {
 		
 		// Horizontal space left over once every column has a card; half goes on each side to
 		// centre the grid.
-		sidePadding = screenWidth - (cardWidth * cols);
+		sidePadding = worldWidth - (cardWidth * cols);
 		
-		float tableauHeight = screenHeight - cardHeight;
+		float tableauHeight = worldHeight - cardHeight;
 		tableauSpacing = tableauHeight / 13;
 		
 		for(int column = 0; column < cols; column ++) {
@@ -440,18 +440,18 @@ public class SLCardMatch : SLGame {
 		topRight = cam.ScreenToWorldPoint(new Vector3(cam.pixelWidth, cam.pixelHeight, worldZ));
 		topRight = new Vector3(topRight.x,topRight.y,topRight.z - 0.3f);
 		
-		float screenWidth = topRight.x - bottomLeft.x;
-		float screenHeight = topRight.z - bottomLeft.z;
+		float worldWidth = topRight.x - bottomLeft.x;
+		float worldHeight = topRight.z - bottomLeft.z;
 		
-		if (!forceLayout && lastWidth == screenWidth && lastHeight == screenHeight) {
+		if (!forceLayout && lastWidth == worldWidth && lastHeight == worldHeight) {
 			return;
 		}
 		
-		lastWidth = screenWidth;
-		lastHeight = screenHeight;
+		lastWidth = worldWidth;
+		lastHeight = worldHeight;
 		
-		cellWidth = screenWidth / cols;
-		cellHeight = screenHeight / rows;
+		cellWidth = worldWidth / cols;
+		cellHeight = worldHeight / rows;
 		
 		if (cellWidth * USConstants.CARD_ASPECT_RATIO > cellHeight) {
 			cardHeight = cellHeight;
@@ -467,9 +467,9 @@ public class SLCardMatch : SLGame {
 		
 		
 		
-		sidePadding = screenWidth - (cardWidth * cols);
+		sidePadding = worldWidth - (cardWidth * cols);
 		
-		float tableauHeight = screenHeight - cardHeight;
+		float tableauHeight = worldHeight - cardHeight;
 		tableauSpacing = tableauHeight / 13;
 		
 		for(int column = 0; column < cols; column ++) {
@@ -558,7 +558,7 @@ public class SLCardMatch : SLGame {
 		USEventManager.TriggerEvent("DealingStarted");
 		numCardsOnFoundation = 0;
         
-		loosingStreak ++;
+		losingStreak ++;
 		score = 0;
 		moves = 0;
 		// Clearing dealt makes the next UpdateGame start a new Deal coroutine.
@@ -672,7 +672,7 @@ public class SLCardMatch : SLGame {
 	/// </summary>
 	private IEnumerator WinCR() {
 		yield return null;
-		loosingStreak = -1;
+		losingStreak = -1;
 		won = true;
 		
 		foreach(USDynamicContainer container in allContainers) {

@@ -45,7 +45,7 @@ public class SLSpider : SLGame
 
 	private bool dealing = true;
 	private int numDealCards = 1;
-	private int loosingStreak = -1;
+	private int losingStreak = -1;
 	
 	private Dictionary<USColor,Shader> shaders = new Dictionary<USColor, Shader>();
 
@@ -172,7 +172,7 @@ public class SLSpider : SLGame
 
 	private USDynamicContainer CreateContainer(string name, string tag, int index)
 	{
-		USDynamicContainer c = (USDynamicContainer)Instantiate(dynamicContainerPrefab);
+		USDynamicContainer c = Instantiate(dynamicContainerPrefab);
 		c.transform.parent = sceneRoot.transform;
 		c.name = name;
 		c.tag = tag;
@@ -225,7 +225,7 @@ public class SLSpider : SLGame
 			{
 				foreach (USValue rank in Enum.GetValues(typeof(USValue)))
 				{
-					USAnimatableCard ac = (USAnimatableCard)Instantiate(animatableCardPrefab);
+					USAnimatableCard ac = Instantiate(animatableCardPrefab);
 					ac.name = "Animatable Card";
 					ac.GetComponentInChildren<USCard>().SetCardFace(face, rank);
 					allCards.Add(ac);
@@ -436,8 +436,6 @@ public class SLSpider : SLGame
 		
 		bool moveWithinSamePile = false;
 		//No cycling, so we find all the possible spaces for our card
-		USDynamicContainer originalDynamicContainer = card.dc;
-
 		//We store the possibilities and choose the best option from all possibilities
 		List<USDynamicContainer> possibleContainers = new List<USDynamicContainer>();
 
@@ -445,7 +443,7 @@ public class SLSpider : SLGame
 
 		// The card sits at the top of its column, or directly on a card one rank higher. Either
 		// way its current column can stay a candidate target.
-		bool isKingInSingleColumn = (cardAbove == null || (cardAbove.Rank == card.Rank + 1));
+		bool ownColumnIsCandidate = (cardAbove == null || (cardAbove.Rank == card.Rank + 1));
 		// A card with nothing above it already occupies an empty-equivalent spot, so empty columns
 		// are never offered as targets for it.
 		bool emptySpaceAvailable = (cardAbove == null);
@@ -471,7 +469,7 @@ public class SLSpider : SLGame
 		}
 
 		//we add the container where the card is because it could be the best option
-		if (isKingInSingleColumn && possibleContainers.Count > 0)
+		if (ownColumnIsCandidate && possibleContainers.Count > 0)
 		{
 			possibleContainers.Add(card.dc);
 		}
@@ -528,10 +526,9 @@ public class SLSpider : SLGame
 
 	private void OnCardTapped(object cardObj)
 	{
-		USAnimatableCard c = (USAnimatableCard)cardObj;
-		USDynamicContainer uSDynamicContainer = c.dc;
+		USAnimatableCard card = (USAnimatableCard)cardObj;
 
-		if (c.card.faceDown && uSDynamicContainer.tag == "Stack")
+		if (card.card.faceDown && card.dc.tag == "Stack")
 		{
 			//Request Draw
 			OnRequestDraw();
@@ -540,8 +537,6 @@ public class SLSpider : SLGame
 
 	private void MoveToFoundation(USDynamicContainer foundation, USAnimatableCard card)
 	{
-		USDynamicContainer fromContainer = card.dc;
-		
 		USEventManager.TriggerEvent("CardPlace");
 		foundation.PushCard(card, false, false, false, true);
 		card.card.DropFoundation();
@@ -572,7 +567,7 @@ public class SLSpider : SLGame
 			// One draw hands a card to each of the ten columns. The first push returns the undo
 			// entry and the other nine are attached as side effects, so a single undo reverts the
 			// whole row. The stack of 50 holds exactly five rows.
-			for (int i = 1; i < 10; i++)
+			for (int i = 1; i < cols; i++)
 			{
 				undo.PushSideEffect(tableau[i].PushCard(stack.GetTopCard(), false, false, true, true));
 				yield return new WaitForSeconds(USSettings.instance.DrawSpeed);
@@ -659,7 +654,6 @@ public class SLSpider : SLGame
 		for(int i = 0; i < cols; i++)
 		{
 			float xPos = (cardWidth / 2f) + bottomLeft.x + i * cardWidth + sidePadding / 2;
-			float zPos = topRight.z - (tableauLength / 2f) - cardHeight;
 			
 			float zPosBottom = (topRight.z) - cardHeight* 3f / 2f;
 			
@@ -701,11 +695,9 @@ public class SLSpider : SLGame
 		SLLayout.instance.cardWidth = cardWidth;
 		SLLayout.instance.cardHeight = cardHeight;
 
-		float tableauLength = depthLength;
 		for(int i = 0; i < cols; i++)
 		{
 			float xPos = bottomLeft.x + (i + 2) * cardWidth;
-			float zPos = topRight.z;
 			
 			float zPosBottom = topRight.z;
 			
@@ -781,7 +773,7 @@ public class SLSpider : SLGame
 		numCardsOnFoundation = 0;
 
 		// Starts at -1 so the first deal makes it 0. A win resets it to -1.
-		loosingStreak++;
+		losingStreak++;
 		SetNumSuits();
 		SetFaces();
 
@@ -813,7 +805,6 @@ public class SLSpider : SLGame
 		// rank. With 2 suits, cards alternate between the first two faces. This relies on allCards
 		// holding exactly 104 cards and USFace having at least numSuits values.
 		for (int i = 0; i < 104; i++) {
-			USAnimatableCard ac = allCards[i % 52];
 			allCards[i].card.SetCardFace(faces[i % numSuits], allCards[i].card.value);
         }
 	}
@@ -942,7 +933,7 @@ public class SLSpider : SLGame
 			yield return null;
 		}
 
-		loosingStreak = -1;
+		losingStreak = -1;
 		
 		won = true;
 		
@@ -1059,9 +1050,9 @@ public class SLSpider : SLGame
 		}
 
 		//Remove all cards from containers
-		foreach (USDynamicContainer temp in tableau)
+		foreach (USDynamicContainer container in tableau)
 		{
-			temp.RemoveAllCards();
+			container.RemoveAllCards();
 		}
 
 		//Deal the tableau
@@ -1070,12 +1061,11 @@ public class SLSpider : SLGame
 			// 4-9 receive 5 (4*6 + 6*5 = 54). The remaining 50 cards form the stack.
 			for (int i = 0; i < 54; i++)
 			{
-				USDynamicContainer container = tableau[i % 10];
+				USDynamicContainer container = tableau[i % cols];
 				
-				USAnimatableCard dc = DequeueDeck();
-				Vector3 pos = container.transform.position;
-				dc.transform.position = pos;
-				container.DealCard(dc);
+				USAnimatableCard card = DequeueDeck();
+				card.transform.position = container.transform.position;
+				container.DealCard(card);
 			}
 
 			//Reset the positions of all tableau cards
@@ -1086,9 +1076,9 @@ public class SLSpider : SLGame
 		}
 		
 		//Remove all cards from containers
-		foreach (USDynamicContainer temp in foundations)
+		foreach (USDynamicContainer container in foundations)
 		{
-			temp.RemoveAllCards();
+			container.RemoveAllCards();
 		}
 
 		//Remove all cards from containers
