@@ -90,9 +90,7 @@ public class SLPokerHand : SLMultiPlayerGame
             cards.Sort(
     delegate (USAnimatableCard x, USAnimatableCard y)
     {
-        int result = 0;
-        result = sort * x.Rank.CompareTo(y.Rank);
-        return result;
+        return sort * x.Rank.CompareTo(y.Rank);
     });
         }
 
@@ -200,7 +198,7 @@ public class SLPokerHand : SLMultiPlayerGame
     int screenHeight;
 
 
-    int loosingStreak = -1;
+    int losingStreak = -1;
 
     int nextPlayerIdx;
     int myPlayerIdx;
@@ -384,16 +382,15 @@ public class SLPokerHand : SLMultiPlayerGame
 
         AddEventListeners();
 
-        List<List<USFace>> cardDedup = new List<List<USFace>>();
         // Creates one card for every face and value pair of the enums. Shuffle assumes there are
         // at most 256.
-        foreach (USFace coding in (USFace[])Enum.GetValues(typeof(USFace)))
+        foreach (USFace face in (USFace[])Enum.GetValues(typeof(USFace)))
         {
                 foreach (USValue value in (USValue[])Enum.GetValues(typeof(USValue)))
                 {
                         USAnimatableCard card = GameObject.Instantiate(animatableCardPrefab);
                         card.name = "Animatable Card";
-                        card.GetComponentInChildren<USCard>().SetCardFace(coding, value);
+                        card.GetComponentInChildren<USCard>().SetCardFace(face, value);
                         card.transform.parent = sceneRoot.transform;
                         card.transform.SetParent(sceneRoot.transform, true);
                         card.transform.localPosition = new Vector3(0, 0, 0);
@@ -432,7 +429,6 @@ public class SLPokerHand : SLMultiPlayerGame
                 return;
             }
       
-            USDynamicContainer dc = card.dc;
             if (lastCardHighlighted == card)
             {
                 card.HideHint();
@@ -542,7 +538,7 @@ public class SLPokerHand : SLMultiPlayerGame
         float z = 10 - padding;
 
         bottomLeft = cam.ScreenToWorldPoint(new Vector3(0, 0, z));
-        topRight = cam.ScreenToWorldPoint(new Vector3((float)cam.pixelWidth, (float)cam.pixelHeight, z));
+        topRight = cam.ScreenToWorldPoint(new Vector3(cam.pixelWidth, cam.pixelHeight, z));
 
         topRight = new Vector3(topRight.x, topRight.y, topRight.z - 0.3f);
 
@@ -641,9 +637,8 @@ public class SLPokerHand : SLMultiPlayerGame
                 float x = (cardWidth / 2) + (bottomLeft.x) + (col * cardWidth) + (sidePadding / 2);
 
                 USDynamicContainer c = tableaus[idx][col];
-                Vector3 newPos = new Vector3(x, USConstants.CARD_THICKNESS, zTop);
 
-                c.transform.position = newPos;
+                c.transform.position = new Vector3(x, USConstants.CARD_THICKNESS, zTop);
             }
         }
 
@@ -693,10 +688,10 @@ public class SLPokerHand : SLMultiPlayerGame
     }
 
     void NegotiateShuffle () {
-        List<Participant> p = GetParticipantsRealtime();
+        List<Participant> roomParticipants = GetParticipantsRealtime();
         // The first participant in the room's list acts as dealer. Only that device shuffles and
         // broadcasts the order.
-        Participant dealer = p[0];
+        Participant dealer = roomParticipants[0];
         if (dealer.ParticipantId == GetMyself().ParticipantId)
         {
             uiOpponentStrip.SetActive(false);
@@ -869,8 +864,6 @@ public class SLPokerHand : SLMultiPlayerGame
         {
             return;
         }
-
-        int timeSinceMoveStart = USConstants.secondsSinceEpoch - playerMoveStartTime;
     }
 
     void OnGUI()
@@ -910,7 +903,7 @@ public class SLPokerHand : SLMultiPlayerGame
         SetInstruction(String.Empty);
         currentState = State.RESTART;
         USEventManager.TriggerEvent("DealingStarted");
-        loosingStreak++;
+        losingStreak++;
         if (randomShuffle)
         {
             Shuffle(allCards);
@@ -1153,16 +1146,16 @@ public class SLPokerHand : SLMultiPlayerGame
 
     List<USDynamicContainer> GetPlayerOpenContainers()
     {
-        List<USDynamicContainer> c = new List<USDynamicContainer>();
+        List<USDynamicContainer> openContainers = new List<USDynamicContainer>();
         foreach (USDynamicContainer dc in tableaus[0])
         {
             if (!dc.HasCards())
             {
-                c.Add(dc);
+                openContainers.Add(dc);
             }
         }
 
-        return c;
+        return openContainers;
     }
 
     IEnumerator PlayerAcceptCR()
@@ -1212,9 +1205,7 @@ public class SLPokerHand : SLMultiPlayerGame
         cards.Sort(
 delegate (USAnimatableCard x, USAnimatableCard y)
 {
-    int result = 0;
-    result = sort * x.Rank.CompareTo(y.Rank);
-    return result;
+    return sort * x.Rank.CompareTo(y.Rank);
 });
     }
     

@@ -416,19 +416,19 @@ public class PokerHandRankTwoPairs : PokerHandRank
             m.Add(t);
         }
 
-        int pb = 0;
+        int pairCount = 0;
         var pending = new List<USAnimatableCard>();
 
         foreach (var h in hash)
         {
             if (h.Value.Count > 1)
             {
-                pb++;
+                pairCount++;
                 pending.AddRange(h.Value);
 
             }
 
-            if (pb > 1)
+            if (pairCount > 1)
             {
                 break;
             }
@@ -436,7 +436,7 @@ public class PokerHandRankTwoPairs : PokerHandRank
 
         // A group of three counts as a pair here, so match can hold more than four cards and the
         // match setter would throw above five.
-        if (pb > 1)
+        if (pairCount > 1)
         {
             match = pending;
             remainder = new List<USAnimatableCard>();
@@ -601,12 +601,12 @@ public class PokerHandRankStraight : PokerHandRank
     protected override bool DoMatch(List<USAnimatableCard> cards)
     {
         SortByRank(cards, false);
-        int second = (int)(cards[0].Rank) + 1;
+        int nextValue = (int)(cards[0].Rank) + 1;
         int start = 1;
         if ((int)(cards[1].Rank) != (int)(cards[0].Rank) + 1)
         {
             start = 2;
-            second = (int)(cards[1].Rank) + 1;
+            nextValue = (int)(cards[1].Rank) + 1;
         }
 
         int count = 0;
@@ -617,23 +617,23 @@ public class PokerHandRankStraight : PokerHandRank
                 break;
             }
             // Value 15 is treated as past the top of the run and ends the match.
-            if (second == 15)
+            if (nextValue == 15)
             {
                 return false;
             }
             var m = cards[i];
             var cvalue = m.Rank == USValue.Ace ? 14 : (int)m.Rank;
             // A card of the rank just taken (a pair inside the run) is left out of the run.
-            if (second - 1 == cvalue)
+            if (nextValue - 1 == cvalue)
             {
                 cards.RemoveAt(i--);
                 continue;
             }
-            if (second != cvalue)
+            if (nextValue != cvalue)
             {
                 return false;
             }
-            second++;
+            nextValue++;
             count++;
 
         }
@@ -693,9 +693,7 @@ public class PokerHandRankFlush : PokerHandRank
 
         for (int i = 1; i < cards.Count; i++)
         {
-            var t = cards[i];
-            var cs = t.Suit;
-            if (suit != cs)
+            if (suit != cards[i].Suit)
             {
                 return false;
             }
