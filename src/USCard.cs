@@ -85,31 +85,31 @@ public class USCard : MonoBehaviour {
     /// </summary>
     private void SetMaterial() {
         var uiTheme = GameObject.Find("Theme").GetComponent<USTheme>();
-        Texture tex;
+        Texture mainTexture;
 
-        uiTheme.materialsSpecial.TryGetValue(this.value, out tex);
-        if (tex == null) {
-            uiTheme.materials.TryGetValue(this.face, out tex);
+        uiTheme.texturesSpecial.TryGetValue(this.value, out mainTexture);
+        if (mainTexture == null) {
+            uiTheme.textures.TryGetValue(this.face, out mainTexture);
         }
-        Material mat_a = this.GetComponent<Renderer>().material;
-        mat_a.SetTexture("_MainTex", tex);
-        mat_a.SetTexture("_EmissionMap", tex); // Slows app by like 25%!
+        Material cardMaterial = this.GetComponent<Renderer>().material;
+        cardMaterial.SetTexture("_MainTex", mainTexture);
+        cardMaterial.SetTexture("_EmissionMap", mainTexture); // Slows app by like 25%!
 
-        Texture tex_a;
-        uiTheme.materialsValues.TryGetValue(this.value, out tex_a);
-        Material mat_b = symbol.GetComponent<Renderer>().material;
-        mat_b.SetTexture("_MainTex", tex_a);
-        mat_b.SetTexture("_EmissionMap", tex_a); // Slows app by like 25%!
+        Texture valueTexture;
+        uiTheme.texturesValues.TryGetValue(this.value, out valueTexture);
+        Material valueMaterial = symbol.GetComponent<Renderer>().material;
+        valueMaterial.SetTexture("_MainTex", valueTexture);
+        valueMaterial.SetTexture("_EmissionMap", valueTexture); // Slows app by like 25%!
 
-        Texture tex_b = uiTheme.cardBack;
-        Material mat_c = cardBack.GetComponent<Renderer>().material;
-        mat_c.SetTexture("_MainTex", tex_b);
-        mat_c.SetTexture("_EmissionMap", tex_b); // Slows app by like 25%!
+        Texture backTexture = uiTheme.cardBack;
+        Material backMaterial = cardBack.GetComponent<Renderer>().material;
+        backMaterial.SetTexture("_MainTex", backTexture);
+        backMaterial.SetTexture("_EmissionMap", backTexture); // Slows app by like 25%!
 
-        Texture tex_c;
-        uiTheme.materialsFaces.TryGetValue(this.face, out tex_c);
-        Material mat_d = faceSmall.GetComponent<Renderer>().material;
-        mat_d.SetTexture("_MainTex", tex_c);
-        mat_d.SetTexture("_EmissionMap", tex_c); // Slows app by like 25%!
+        Texture smallFaceTexture;
+        uiTheme.texturesFaces.TryGetValue(this.face, out smallFaceTexture);
+        Material smallFaceMaterial = faceSmall.GetComponent<Renderer>().material;
+        smallFaceMaterial.SetTexture("_MainTex", smallFaceTexture);
+        smallFaceMaterial.SetTexture("_EmissionMap", smallFaceTexture); // Slows app by like 25%!
     }
 }

@@ -95,7 +95,7 @@ public class USDynamicContainer : MonoBehaviour
         }
 
         Texture faceTexSymbol;
-        USTheme.instance.materialsFaces.TryGetValue(face, out faceTexSymbol);
+        USTheme.instance.texturesFaces.TryGetValue(face, out faceTexSymbol);
         // A face with no texture in the theme leaves the current icon unchanged.
         if (faceTexSymbol != null) {
             Material faceSmallMat = suitImage.GetComponent<Renderer>().material;
@@ -354,10 +354,10 @@ public class USDynamicContainer : MonoBehaviour
             particlesFaces.GetComponent<Renderer>().material = mat;
             StartCoroutine("FoundationParticles");
 
-            string tmp = USData.instance.GetValue("numCardsOnFoundation");
+            string storedCount = USData.instance.GetValue("numCardsOnFoundation");
             int numCardsOnFoundation = 0;
-            if (tmp != null) {
-                numCardsOnFoundation = Convert.ToInt32(tmp);
+            if (storedCount != null) {
+                numCardsOnFoundation = Convert.ToInt32(storedCount);
             }
 
             // Pitch rises with cards on the foundation: 0 gives 0.5, 26 gives 1.5.
@@ -410,8 +410,7 @@ public class USDynamicContainer : MonoBehaviour
     public bool IsTopCardFaceUp()
     {
         if (HasCards()) {
-            USAnimatableCard card = PeekCard();
-            return !card.GetComponentInChildren<USCard>().faceDown;
+            return !PeekCard().GetComponentInChildren<USCard>().faceDown;
         }
 
         return false;
@@ -449,8 +448,7 @@ public class USDynamicContainer : MonoBehaviour
     public USAnimatableCard GetTopCard()
     {
         if (HasCards()) {
-            USAnimatableCard card = PeekCard();
-            return card.GetComponent<USAnimatableCard>();
+            return PeekCard().GetComponent<USAnimatableCard>();
         }
 
         return null;

@@ -42,10 +42,10 @@ public class USTheme : MonoBehaviour {
 	public Texture vK;
 	public AudioClip backgroundMusic;
 
-	public Dictionary<USFace, Texture> materials = new Dictionary<USFace, Texture>();
-	public Dictionary<USValue, Texture> materialsSpecial = new Dictionary<USValue, Texture>();
-	public Dictionary<USFace, Texture> materialsFaces = new Dictionary<USFace, Texture>();
-	public Dictionary<USValue, Texture> materialsValues = new Dictionary<USValue, Texture>();
+	public Dictionary<USFace, Texture> textures = new Dictionary<USFace, Texture>();
+	public Dictionary<USValue, Texture> texturesSpecial = new Dictionary<USValue, Texture>();
+	public Dictionary<USFace, Texture> texturesFaces = new Dictionary<USFace, Texture>();
+	public Dictionary<USValue, Texture> texturesValues = new Dictionary<USValue, Texture>();
 
 	/// <summary>
 	/// Builds the lookup tables from the inspector fields. Dictionary.Add throws on a duplicate
@@ -53,35 +53,35 @@ public class USTheme : MonoBehaviour {
 	/// </summary>
 	void Awake() {
 		instance = this;
-		materials.Add(USFace.Heart, hearts);
-		materials.Add(USFace.Spade, spades);
-		materials.Add(USFace.Diamond, diamonds);
-		materials.Add(USFace.Club, clubs);
+		textures.Add(USFace.Heart, hearts);
+		textures.Add(USFace.Spade, spades);
+		textures.Add(USFace.Diamond, diamonds);
+		textures.Add(USFace.Club, clubs);
 
-		// materialsSpecial covers only the ace and the court cards. materialsValues below covers
+		// texturesSpecial covers only the ace and the court cards. texturesValues below covers
 		// all thirteen ranks.
-		materialsSpecial.Add(USValue.King, king);
-		materialsSpecial.Add(USValue.Jack, jack);
-		materialsSpecial.Add(USValue.Queen, queen);
-		materialsSpecial.Add(USValue.Ace, ace);
+		texturesSpecial.Add(USValue.King, king);
+		texturesSpecial.Add(USValue.Jack, jack);
+		texturesSpecial.Add(USValue.Queen, queen);
+		texturesSpecial.Add(USValue.Ace, ace);
 
-		materialsFaces.Add(USFace.Heart, faceHearts);
-		materialsFaces.Add(USFace.Spade, faceSpades);
-		materialsFaces.Add(USFace.Diamond, faceDiamonds);
-		materialsFaces.Add(USFace.Club, faceClubs);
+		texturesFaces.Add(USFace.Heart, faceHearts);
+		texturesFaces.Add(USFace.Spade, faceSpades);
+		texturesFaces.Add(USFace.Diamond, faceDiamonds);
+		texturesFaces.Add(USFace.Club, faceClubs);
 
-		materialsValues.Add(USValue.Ace, vA);
-		materialsValues.Add(USValue.Two, v2);
-		materialsValues.Add(USValue.Three, v3);
-		materialsValues.Add(USValue.Four, v4);
-		materialsValues.Add(USValue.Five, v5);
-		materialsValues.Add(USValue.Six, v6);
-		materialsValues.Add(USValue.Seven, v7);
-		materialsValues.Add(USValue.Eight, v8);
-		materialsValues.Add(USValue.Nine, v9);
-		materialsValues.Add(USValue.Ten, v10);
-		materialsValues.Add(USValue.Jack, vJ);
-		materialsValues.Add(USValue.Queen, vQ);
-		materialsValues.Add(USValue.King, vK);
+		texturesValues.Add(USValue.Ace, vA);
+		texturesValues.Add(USValue.Two, v2);
+		texturesValues.Add(USValue.Three, v3);
+		texturesValues.Add(USValue.Four, v4);
+		texturesValues.Add(USValue.Five, v5);
+		texturesValues.Add(USValue.Six, v6);
+		texturesValues.Add(USValue.Seven, v7);
+		texturesValues.Add(USValue.Eight, v8);
+		texturesValues.Add(USValue.Nine, v9);
+		texturesValues.Add(USValue.Ten, v10);
+		texturesValues.Add(USValue.Jack, vJ);
+		texturesValues.Add(USValue.Queen, vQ);
+		texturesValues.Add(USValue.King, vK);
 	}
 }
