@@ -13,7 +13,7 @@ public class SLAnalytics : MonoBehaviour {
 
 	void Awake () {
 		// Each listed event is sent to Firebase under its own name, with no parameters.
-		string[] stringArray = new string[] {
+		string[] eventNames = new string[] {
 			SLEvents.LEVEL_LOADED,
 			SLEvents.LEVEL_LOADING,
 			SLEvents.LOGGED_IN,
@@ -28,7 +28,7 @@ public class SLAnalytics : MonoBehaviour {
 			SLEvents.REQUEST_LEADERBOARD_DAILY,
 			SLEvents.REQUEST_LEADERBOARD_WEEKLY
 		};
-		foreach (string eventName in stringArray) {
+		foreach (string eventName in eventNames) {
 			// The per-iteration copy keeps each delegate bound to its own event name.
 			string name = eventName;
 			USEventManager.StartListening (name, delegate () {

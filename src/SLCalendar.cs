@@ -28,7 +28,6 @@ public class SLCalendar : MonoBehaviour
 
 	private void UpdateGUI() {
 		DateTime startOfMonth = new DateTime (selectedDate.Year, selectedDate.Month,1);
-		DateTime endOfMonth = startOfMonth.AddMonths (1).AddDays (-1);
 		int daysInMonth = DateTime.DaysInMonth (selectedDate.Year, selectedDate.Month);
 		for (int i = 0; i < entries.Length; i++) {
 			SLCalendarEntry entry = entries [i];

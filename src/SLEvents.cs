@@ -104,15 +104,15 @@ public class SLEvents : UnityEngine.MonoBehaviour {
 			
 			// Easy divides the score by 3 and intermediate by 2. Any other difficulty keeps the
 			// full score.
-			int difficultyMultiplier = 1;
+			int difficultyDivisor = 1;
 			if (USSettings.instance.difficulty == USConstants.EASY) {
-				difficultyMultiplier = 3;
+				difficultyDivisor = 3;
 			} else if (USSettings.instance.difficulty == USConstants.INTERMEDIATE) {
-				difficultyMultiplier = 2;
+				difficultyDivisor = 2;
 			}
 			// The no-hints bonus is added before this division, so it is scaled by difficulty too.
 			// Integer division truncates, so 1000 on easy gives 333.
-			finalScore /= difficultyMultiplier;
+			finalScore /= difficultyDivisor;
 		}
 	}
 }

@@ -206,7 +206,7 @@ public class SLPlayGames : MonoBehaviour {
 
         if (leaderBoardFastestTime != null && leaderBoardFastestTime != string.Empty) {
             // Converts whole seconds to milliseconds for a time leaderboard; 75 seconds is
-            // reported as 75000. The cast truncates any fractional part before scaling.
+            // reported as 75000. The cast widens to long before scaling.
             PlayGamesPlatform.Instance.ReportScore((long)winEvent.time * 1000, leaderBoardFastestTime, (bool success) => {
                 Debug.Log("Report score fastest times success=" + success);
             });

@@ -19,8 +19,8 @@ public class SLPlayerStats : MonoBehaviour {
             // Once the threshold is reached, every later win asks again until the rated flag
             // becomes nonzero.
             if (gamesWon >= USConstants.RATE_GAME_THRESHOLD) {
-                int rateGame = PlayerPrefs.GetInt(USConstants.RATED_GAME, 0);
-                if (rateGame == 0) {
+                int ratedGame = PlayerPrefs.GetInt(USConstants.RATED_GAME, 0);
+                if (ratedGame == 0) {
                     // time to rate the game!
                     USEventManager.TriggerEvent(SLEvents.REQUEST_RATE_GAME);
                 }

@@ -25,11 +25,11 @@ public class SLRotator : MonoBehaviour
 
     private void SpawnPrefab(Transform parent, GameObject prefab)
     {
-        var par = Instantiate(prefab);
-        par.gameObject.SetActive(true);
-        par.transform.parent = parent;
-        par.transform.localPosition = Vector3.zero;
-        par.GetComponent<ParticleSystem>().Play();
+        var effect = Instantiate(prefab);
+        effect.gameObject.SetActive(true);
+        effect.transform.parent = parent;
+        effect.transform.localPosition = Vector3.zero;
+        effect.GetComponent<ParticleSystem>().Play();
     }
 
 
@@ -41,9 +41,9 @@ public class SLRotator : MonoBehaviour
         cardHolders = new List<GameObject>(numCards);
         for (int i = 0; i < numCards; i++)
         {
-            var t = new GameObject();
-            cardHolders.Add(t);
-            t.transform.parent = transform;
+            var holder = new GameObject();
+            cardHolders.Add(holder);
+            holder.transform.parent = transform;
         }
     }
 
@@ -53,11 +53,11 @@ public class SLRotator : MonoBehaviour
         // Int overload, so offset is a whole number from -3 to 2.
         offset = Random.Range(-3, 3);
         offsetY = Random.Range(-0.1f, 0.1f);
-        var mid = 3f;
+        var maxSpin = 3f;
 
-        rotate = new Vector3(Random.Range(-mid, mid),
-            Random.Range(-mid, mid),
-            Random.Range(-mid, mid));
+        rotate = new Vector3(Random.Range(-maxSpin, maxSpin),
+            Random.Range(-maxSpin, maxSpin),
+            Random.Range(-maxSpin, maxSpin));
     }
 
     public void PushCard(USAnimatableCard card)
@@ -91,9 +91,9 @@ public class SLRotator : MonoBehaviour
     private void Update()
     {
         transform.Rotate(rotate);
-        foreach (var go in cardHolders)
+        foreach (var holder in cardHolders)
         {
-            go.transform.eulerAngles = new Vector3(0, 0, 0);
+            holder.transform.eulerAngles = new Vector3(0, 0, 0);
         }
     }
 
@@ -103,8 +103,7 @@ public class SLRotator : MonoBehaviour
         // count and making the coroutine push the cards again.
         if (cardsPushed == numCards)
         {
-            var r = UnityEngine.Random.Range(0, 1000);
-            if (r <= 2)
+            if (UnityEngine.Random.Range(0, 1000) <= 2)
             {
                 Restart();
             }

@@ -24,12 +24,12 @@ public class SLSpawnPrefab : MonoBehaviour
 	/// <summary>
 	/// The event payload must be a Transform; any other object makes the cast throw.
 	/// </summary>
-	void OnEvent(object transform)
+	void OnEvent(object parent)
 	{
-		var par = Instantiate(this.prefab);
-		par.gameObject.SetActive(true);
-		par.transform.parent = (Transform)transform;
-		par.transform.localPosition = Vector3.zero;
-		par.GetComponent<ParticleSystem>().Play();
+		var spawned = Instantiate(this.prefab);
+		spawned.gameObject.SetActive(true);
+		spawned.transform.parent = (Transform)parent;
+		spawned.transform.localPosition = Vector3.zero;
+		spawned.GetComponent<ParticleSystem>().Play();
 	}
 }

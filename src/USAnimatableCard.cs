@@ -79,8 +79,8 @@ public class USAnimatableCard : MonoBehaviour {
     /// card.
     /// </summary>
     public void SetTint(Color color) {
-        Material medit = card.GetComponent<Renderer>().material;
-        medit.color = color;
+        Material material = card.GetComponent<Renderer>().material;
+        material.color = color;
     }
 
     void Update () {
@@ -98,10 +98,10 @@ public class USAnimatableCard : MonoBehaviour {
                 // over others mid-flight and lands at zero offset at both ends; waste cards skip
                 // this.
                 float distance = Mathf.Min(Vector3.Distance (transform.localPosition, startPosLocal), Vector3.Distance (transform.localPosition, endPosLocal));
-                Vector3 showing = endPosLocal;
-                showing.z -= distance/2; // Prevent overlap, but not enough to flip
+                Vector3 offsetEndPos = endPosLocal;
+                offsetEndPos.z -= distance/2; // Prevent overlap, but not enough to flip
 
-                transform.localPosition = Vector3.Lerp (startPosLocal, dc.tag == "Waste" ? (endPosLocal): showing, (Time.time - lerpStartTime) / duration);
+                transform.localPosition = Vector3.Lerp (startPosLocal, dc.tag == "Waste" ? (endPosLocal): offsetEndPos, (Time.time - lerpStartTime) / duration);
                 transform.localRotation = Quaternion.Lerp (Quaternion.Euler (startRotLocal), Quaternion.Euler (endRotLocal), (Time.time - lerpStartTime) / duration);
             }
         }
@@ -109,7 +109,7 @@ public class USAnimatableCard : MonoBehaviour {
         if (lerpToTransform) {
 
             if (Time.time - duration > lerpStartTime) {
-                this.transform.transform.position = lerpToTransformTarget.transform.position;
+                this.transform.position = lerpToTransformTarget.transform.position;
             }
             else {
                 transform.position = Vector3.Lerp (this.transform.position, lerpToTransformTarget.position, (Time.time - lerpStartTime) / duration);
@@ -304,20 +304,20 @@ public class USAnimatableCard : MonoBehaviour {
         Vector3 screenPosition = Camera.main.WorldToScreenPoint (transform.position);
         Vector3 mousePosition = new Vector3 (Input.mousePosition.x, Input.mousePosition.y, screenPosition.z);
         Vector3 worldPosition = Camera.main.ScreenToWorldPoint (mousePosition);
-        Vector3 showing = worldPosition;
+        Vector3 dragPosition = worldPosition;
         if (Time.time - duration > mouseDownTime) {
-            showing.y += SLLayout.instance.cardHeight / 4;
+            dragPosition.y += SLLayout.instance.cardHeight / 4;
         }
         else {
             // Prevent jolt during 'flip' lerp
-            showing.y = Mathf.Lerp(showing.y, showing.y + SLLayout.instance.cardHeight / 4, (Time.time - mouseDownTime) / duration);
+            dragPosition.y = Mathf.Lerp(dragPosition.y, dragPosition.y + SLLayout.instance.cardHeight / 4, (Time.time - mouseDownTime) / duration);
         }
 
         // Overrides the lift above so the dragged card renders on top of others.
-        showing.y = 0.1f; // quick fix to make sure cards show on top of others (some problem rendering without this)
+        dragPosition.y = 0.1f; // quick fix to make sure cards show on top of others (some problem rendering without this)
 
 
-        transform.position = showing;
+        transform.position = dragPosition;
 
         // Marks this card as the one in flight for the rest of the game.
         SLStandardGame.draggingCard = this;

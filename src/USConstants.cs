@@ -74,8 +74,7 @@ public class USConstants : MonoBehaviour {
         // Truncated to int seconds.
         get {
             System.TimeSpan diff = System.DateTime.UtcNow - new System.DateTime(1970, 1, 1);
-            int seconds = (int)diff.TotalSeconds;
-            return seconds;
+            return (int)diff.TotalSeconds;
         }
     }
 
@@ -126,9 +125,9 @@ public class USConstants : MonoBehaviour {
     /// KeyNotFoundException, and a count mismatch throws before any change.
     /// </summary>
     public static void SortByShuffle(SCG.List<USAnimatableCard> cards, string shuffle) {
-        string[] cardArray = shuffle.Split(new char[] { ',' });
-        if (cardArray.Length != cards.Count){
-            throw new System.Exception("Deck has " + cards.Count + " cards, but shuffle has " + cardArray.Length);
+        string[] cardKeys = shuffle.Split(new char[] { ',' });
+        if (cardKeys.Length != cards.Count){
+            throw new System.Exception("Deck has " + cards.Count + " cards, but shuffle has " + cardKeys.Length);
         }
 
         SCG.Dictionary<string, USAnimatableCard> cardDictionary = new SCG.Dictionary<string, USAnimatableCard>();
@@ -137,9 +136,8 @@ public class USConstants : MonoBehaviour {
             cardDictionary[(int)card.Suit + ":" + (int)card.Rank] = card;
         }
         SCG.List<USAnimatableCard> newCards = new SCG.List<USAnimatableCard>();
-        foreach (string s in cardArray) {
-            USAnimatableCard card = cardDictionary[s];
-            newCards.Add(card);
+        foreach (string s in cardKeys) {
+            newCards.Add(cardDictionary[s]);
         }
         cards.Clear();
         cards.AddRange(newCards);

@@ -30,8 +30,8 @@ public class USDataAware : MonoBehaviour {
     void Update() {
         if (lerping) {
             // The integer is lerped with smoothstep over 0.5 s, then ends on the exact target.
-            float d = Mathf.SmoothStep(initialNumber, targetValue, (Time.time - lerpStartTime)/ lerpDuration);
-            SetValue("" + (int) d);
+            float lerped = Mathf.SmoothStep(initialNumber, targetValue, (Time.time - lerpStartTime)/ lerpDuration);
+            SetValue("" + (int) lerped);
             if (Time.time - lerpStartTime > lerpDuration) {
                 lerping = false;
                 SetValue("" + targetValue);
@@ -64,12 +64,12 @@ public class USDataAware : MonoBehaviour {
     }
 
     void SetValue(string value) {
-        Text textic = GetComponent<Text>();
-        if (textic != null) {
-            textic.text = value;
+        Text text = GetComponent<Text>();
+        if (text != null) {
+            text.text = value;
         } else {
-            InputField fieldic = GetComponent<InputField>();
-            fieldic.text = value;
+            InputField inputField = GetComponent<InputField>();
+            inputField.text = value;
         }
     }
 

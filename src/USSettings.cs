@@ -209,24 +209,24 @@ public class USSettings : MonoBehaviour {
     void ChangedGameMode() {
         USData.instance.SetValue("gameModePref", gameModePref, true);
         Sprite icon = null;
-        string gameOver = null;
+        string modeName = null;
 
         if (gameModePref == USConstants.KLONDIKE) {
 			icon = klondikeIcon;
-            gameOver = "Classic";
+            modeName = "Classic";
         } else if (gameModePref == USConstants.FREECELL) {
 			icon = freecellIcon;
-            gameOver = "FreeCell";
+            modeName = "FreeCell";
         } else if (gameModePref == USConstants.CARD_MATCH) {
 			icon = cardMatchIcon;
-            gameOver = "Card Match";
+            modeName = "Card Match";
         } else if (gameModePref == USConstants.SPIDER) {
 			icon = spiderIcon;
-            gameOver = "Spider";
+            modeName = "Spider";
         } else if (gameModePref == USConstants.POKER_HAND) {
-            gameOver = "Poker Hand";
+            modeName = "Poker Hand";
         }
-        USData.instance.SetValue("gameModePref", gameOver, true);
+        USData.instance.SetValue("gameModePref", modeName, true);
         
 		gameModeButton.GetComponent<Image>().sprite = icon;
 		UpdateUndoButtons();
@@ -397,8 +397,6 @@ public class USSettings : MonoBehaviour {
 		}
 		
 		set {
-			bool valueChanged = singleTapPref != value;
-			
 			FirebaseAnalytics.SetUserProperty(SLAnalytics.PREF_SINGLE_TAP, value ? "on" : "off");
 			
 			singleTapPref = value;

@@ -88,8 +88,7 @@ public class USi18n : MonoBehaviour {
     public string GetLangLiteral(string lang)
     {
         // Throws KeyNotFoundException for a code absent from the packs file.
-        string display = langPackLookup[lang].display;
-        return display;
+        return langPackLookup[lang].display;
     }
 
     public string GetValue(string key) {
@@ -122,15 +121,15 @@ public class USi18n : MonoBehaviour {
 
     private string RTL(string input) {
         // 1. Reverse whole string
-        char[] charArray = input.ToCharArray();
-        Array.Reverse(charArray);
-        string reversed = new string(charArray);
+        char[] chars = input.ToCharArray();
+        Array.Reverse(chars);
+        string reversed = new string(chars);
         // 2. Restore reverse for spell words
         string restored = Regex.Replace(reversed, @"(}\w+{)", delegate (Match m)
            {
-                char[] charArray2 = m.Groups[1].Value.ToCharArray();
-                Array.Reverse(charArray2);
-                return new string(charArray2);
+                char[] wordChars = m.Groups[1].Value.ToCharArray();
+                Array.Reverse(wordChars);
+                return new string(wordChars);
             }
         );
         return restored;

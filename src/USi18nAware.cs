@@ -10,17 +10,13 @@ public class USi18nAware : MonoBehaviour {
 	/// </summary>
 	void Start () {
 		Text text = GetComponent<Text> ();
-		string translated;
-		translated = USi18n.instance.GetValue(key);
-            text.text = translated;
+            text.text = USi18n.instance.GetValue(key);
 		
 		USEventManager.StartListening("LangChanged", OnLangChanged);
 	}
 
 	void OnLangChanged() {
 		Text text = GetComponent<Text> ();
-		string translated;
-		translated = USi18n.instance.GetValue(key);
-            text.text = translated;
+            text.text = USi18n.instance.GetValue(key);
     }
 }
